@@ -1,0 +1,8 @@
+using System;
+
+namespace InfoAPILib
+{
+    public class InfoAPICallBeforeCallEventArgs : EventArgs
+    {
+    }
+}

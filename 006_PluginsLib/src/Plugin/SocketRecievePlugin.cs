@@ -1,0 +1,106 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
+using FolderWatcherLib.Classes;
+using System.Threading.Tasks;
+using PluginsLib.Forms;
+using PluginsLib.Settings;
+using System;
+using System.IO;
+using static System.Environment;
+using System.Linq;
+
+namespace PluginsLib.Plugin
+{
+    public  class SocketRecievePlugin : PluginBase
+    {
+        SocketRecieveSettings Settings;
+        int FileSize = 50000;
+
+        public SocketRecievePlugin(string pSettingsPath, string pPluginName) : base(pSettingsPath, pPluginName)
+        {
+            Settings = new SocketRecieveSettings(SettingsPath, PluginName);
+            Settings = (SocketRecieveSettings)Settings.ReadFromJSON();
+        }
+
+        public override UserControl GetForm()
+        {
+            return new SocketRecieveForm(Settings);
+        }
+
+        Socket serverSocket;
+        public override void Start()
+        {
+            Settings = (SocketRecieveSettings)Settings.ReadFromJSON();
+            new Task(() =>
+            {
+                IPAddress ipAddress = IPAddress.Parse(Settings.IPAdress);
+                IPEndPoint ipEndPoint = new IPEndPoint(ipAddress, int.Parse(Settings.Port));
+                serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
+                serverSocket.Bind(ipEndPoint);
+                int counter = 0;
+
+                serverSocket.Listen(int.Parse(Settings.Port));
+                while (true)
+                {
+                    counter++;
+                    Socket clientSocket = serverSocket.Accept();
+                    Task.Run(() =>
+                    {
+                        RecieveFile(clientSocket, Convert.ToString(counter));
+                    });
+                }
+            }).Start();
+        }
+        public void RecieveFile(Socket clientSocket, string counter)
+        {
+            byte[] clientData = new byte[1024 * FileSize];
+            int receivedBytesLen = clientSocket.Receive(clientData);
+
+            if (receivedBytesLen < 4)
+            {
+                clientSocket.Close();
+                return;
+            }
+
+            int fileNameLen = BitConverter.ToInt32(clientData, 0);
+            if (fileNameLen <= 0 || fileNameLen > receivedBytesLen - 4)
+            {
+                Utility.WriteLog(PluginName + " : invalid file name length received", EventLogType.Warning);
+                clientSocket.Close();
+                return;
+            }
+
+            string fileName = Encoding.ASCII.GetString(clientData, 4, fileNameLen);
+            if (!Directory.Exists(Settings.DestinationFolder))
+            {
+                Directory.CreateDirectory(Settings.DestinationFolder);
+            }
+            string fileNameWthtPath = Path.GetFileName(fileName.Split('\\').Last());
+            if (string.IsNullOrEmpty(fileNameWthtPath) || fileNameWthtPath == "." || fileNameWthtPath == "..")
+            {
+                Utility.WriteLog(PluginName + " : invalid file name received", EventLogType.Warning);
+                clientSocket.Close();
+                return;
+            }
+            string fileLocation = Path.Combine(Settings.DestinationFolder, fileNameWthtPath);
+            if (File.Exists(fileLocation))
+            {
+                fileLocation += counter.ToString();
+            }
+
+
+            BinaryWriter writer = new BinaryWriter(File.Open(fileLocation, FileMode.Create));
+            writer.Write(clientData, 4 + fileNameLen, receivedBytesLen - 4 - fileNameLen);
+
+            writer.Close();
+            clientSocket.Close();
+        }
+
+        public override void Stop()
+        {
+            serverSocket.Disconnect(true);
+        }
+    }
+}
