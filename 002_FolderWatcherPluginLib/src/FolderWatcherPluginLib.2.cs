@@ -730,7 +730,7 @@ namespace FolderWatcherPluginLib
                 };
                 var rsa2 = new RSACryptoServiceProvider(cspp);
                 rsa2.FromXmlString(key);
-                result.PrivateKey = rsa2;
+                result = result.CopyWithPrivateKey(rsa2);
                 return result;
             }
             else

@@ -364,7 +364,7 @@ namespace FolderWatcherPluginLib
         /// <summary>
         /// GetForm() - returns Settings usercontrol dialog
         /// </summary>
-        public System.Windows.Forms.UserControl GetForm()
+        public override System.Windows.Forms.UserControl GetForm()
         {
             // The panel receives this plugin's own Settings object.
             FolderWatcherForm form = new FolderWatcherForm(this.Settings);

@@ -46,7 +46,7 @@ namespace GetIzvestajiMailPluginLib
         {
             // Repeat interval in hours, e.g. 1 h 30 min gives 1.5.
             double novoV = GetIzvestajiMailSettings.ponovnoIzvrsavanjeSat + GetIzvestajiMailSettings.ponovnoIzvrsavanjeMinut / 60.0;
-            CTaskScheduler.Instance.ScheduleTask(GetIzvestajiMailSettings.vremeIzvesavanjaSat, GetIzvestajiMailSettings.vremeIzvrsavanjaMinut, GetIzvestajiMailSettings.ponovnoIzvrsavanjeSat, GetIzvestajiMailSettings.ponovnoIzvrsavanjeMinut, () =>
+            CTaskScheduler.Instance.ScheduleTask(GetIzvestajiMailSettings.vremeIzvesavanjaSat, GetIzvestajiMailSettings.vremeIzvrsavanjaMinut, novoV, () =>
             {
                 GetIzvestajiMail();
             });
@@ -193,7 +193,7 @@ namespace GetIzvestajiMailPluginLib
             return uAPI.InfoAPITest();
         }
 
-        public System.Windows.Forms.UserControl GetForm()
+        public override System.Windows.Forms.UserControl GetForm()
         {
             return new GetIzvestajiMailForm(GetIzvestajiMailSettings, this);
         }

@@ -44,6 +44,11 @@ namespace InfoWatcherStarter
 
         private IWSControl serviceControl = null;
 
+        /// <summary>
+        /// Runs CheckLicence every hour once OnStart has started it.
+        /// </summary>
+        private Timer licenceTimer = new Timer(60 * 60 * 1000);
+
         private IContainer components = null;
 
         private static UnicodeEncoding _encoder = new UnicodeEncoding();
@@ -88,6 +93,8 @@ namespace InfoWatcherStarter
         {
             Utility.WriteLog("InfoWatcherStarter Started.", EventLogType.Information);
             StartAllPlugins();
+            licenceTimer.Elapsed += CheckLicence;
+            licenceTimer.Start();
 
             #region Creating watcher for ServiceControlJSON
             try

@@ -81,7 +81,7 @@ namespace GetIzvestajiMailPluginLib.API
 
         public string InfoAPITest()
         {
-            InfoAPIParams func_params = new InfoAPIParamsINFO();
+            InfoAPIParams func_params = new InfoAPILib.InfoAPIParamsINFO();
 
             APIHandler = new InfoAPIHandler();
             APIHandler.username = LoginData.username;
@@ -95,7 +95,7 @@ namespace GetIzvestajiMailPluginLib.API
             APIParams = func_params;
             APIHandler.InfoAPIClassFactories.Add(new Functions.InfoTest.INFOClassFactory());
 
-            InfoAPIResultINFO result = new InfoAPIResultINFO();
+            InfoAPILib.InfoAPIResultINFO result = new InfoAPILib.InfoAPIResultINFO();
             InfoAPIResponse response = null;
 
             response = APIHandler.CallAPI(APIParams);

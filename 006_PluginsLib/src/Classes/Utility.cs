@@ -20,6 +20,9 @@ namespace PluginsLib.Classes
 		Warning = 2,
 		Error = 1,
 		CardinalError = 0,
+		Event = Information,
+		Debug = Details,
+		ERROR = Error,
 	}
 
 	public static class Utility
@@ -34,7 +37,7 @@ namespace PluginsLib.Classes
 		public static System.Diagnostics.EventLog EventLog;
 		public static string LOG = "";
 
-		public static void WriteLog( string pMessage, EventLogType pLogType )
+		public static void WriteLog( string pMessage, EventLogType pLogType = EventLogType.Information )
 		{
 			DateTime dtn = DateTime.Now;
 			pMessage = pMessage + " | time: " + dtn.ToLongTimeString() + ":" + dtn.Millisecond.ToString();

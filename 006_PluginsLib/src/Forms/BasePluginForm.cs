@@ -28,6 +28,21 @@ namespace PluginsLib.Forms
 		{
 		}
 
+		/// <summary>
+		/// Each panel writes its editors' values into PluginSettings here, before Save writes the JSON.
+		/// </summary>
+		protected virtual void SaveParamsToSettingsObj()
+		{
+		}
+
+		/// <summary>
+		/// The short class name of the panel's plugin, used by Test RUN.
+		/// </summary>
+		protected virtual string GetPluginName()
+		{
+			return "";
+		}
+
 		private void SaveParamsButton_Click( object sender, EventArgs e )
 		{
 			SaveParamsToSettingsObj();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using FolderWatcherLib.Classes;
+using PluginsLib.Classes;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -121,9 +121,8 @@ namespace PluginsLib.Plugin
                     var newCsp = new CspParameters() { ProviderType = 24, ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider" };
                     var newRsaProvider = new RSACryptoServiceProvider(newCsp);
                     newRsaProvider.FromXmlString(xmlPrivateKey);
-                    certificate.PrivateKey = newRsaProvider;
 
-                    AsymmetricAlgorithm key = certificate.PrivateKey;
+                    AsymmetricAlgorithm key = newRsaProvider;
 
 
                     var path = FileArgs.FullPath;
@@ -241,12 +240,11 @@ namespace PluginsLib.Plugin
                     var newCsp = new CspParameters() { ProviderType = 24, ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider" };
                     var newRsaProvider = new RSACryptoServiceProvider(newCsp);
                     newRsaProvider.FromXmlString(xmlPrivateKey);
-                    certificate.PrivateKey = newRsaProvider;
 
                     string label = File.ReadAllText(FileArgs.FullPath);
                     // Create a new RSA object using
                     // the certificate's private key.
-                    var rsa = certificate.PrivateKey as RSA;
+                    var rsa = newRsaProvider;
 
                     byte[] signedData = rsa.SignData(
                         Encoding.ASCII.GetBytes(label),

@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
-using FolderWatcherLib.Classes;
+using PluginsLib.Classes;
 using System.Threading.Tasks;
 using PluginsLib.Forms;
 using PluginsLib.Settings;

@@ -1,4 +1,4 @@
-using FolderWatcherLib.Classes;
+using PluginsLib.Classes;
 using Newtonsoft.Json;
 using PluginsLib.Settings;
 using System;
