@@ -83,9 +83,10 @@ namespace InfoWatcher.Tests
             service.Start();
             string newTarget = Helpers.NewDir("svc-out2");
             WriteMoveSettings(newTarget);
-            File.WriteAllText(ControlFile, JsonConvert.SerializeObject(new IWSControl { RestartService = true, LoggingLevel = 2 }));
+            File.Delete(ControlFile);
+            Helpers.DropFile(SettingsPath, "ServiceControl.json", JsonConvert.SerializeObject(new IWSControl { RestartService = true, LoggingLevel = 2 }));
 
-            Assert.True(Helpers.WaitFor(() => Log.ToString().Contains("All plugins stopped.")));
+            Assert.True(Helpers.WaitFor(() => Log.ToString().Contains("All plugins stopped.")), Log.ToString());
             Assert.True(Helpers.WaitFor(() => File.ReadAllText(ControlFile).Contains("\"RestartService\":false")));
             Assert.Equal(2, Utility.LoggingLevel);
             Helpers.DropFile(Source, "c.txt", "c");

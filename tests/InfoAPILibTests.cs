@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using InfoAPILib;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace InfoWatcher.Tests
+{
+    /// <summary>
+    /// InfoAPILib: calls and their events against the stand-in, and the rules of requests, tables and attachments.
+    /// </summary>
+    public class InfoAPILibTests
+    {
+        public class Row
+        {
+            public string name { get; set; }
+            public double price { get; set; }
+        }
+
+        static InfoAPIHandler Handler(int pPort, string pKey = "demokey")
+        {
+            return new InfoAPIHandler { APIServerURL = "http://127.0.0.1:" + pPort + "/InfoAPI.aspx", username = "info", password = "apipass", client_id = "DEMO", client_pk = pKey, client_version = "1" };
+        }
+
+        [Fact]
+        public void CallApiAndAsyncRaiseEventsWithResult()
+        {
+            int port = RunningProcess.FreePort();
+            using (RunningProcess.InfoAPIStub(port, "[]", "/tmp"))
+            {
+                InfoAPIHandler handler = Handler(port);
+                var events = new List<string>();
+                handler.APICallBeforeCall += (s, e) => events.Add("before");
+                handler.APICallCompleted += (s, e) => events.Add("completed");
+                handler.APICallAfterCall += (s, e) => events.Add("after");
+
+                InfoAPIResponse response = handler.CallAPI(new InfoAPIParamsINFO());
+                Assert.Equal(new[] { "before", "completed", "after" }, events);
+                Assert.Equal("info", ((InfoAPIResultINFO)response.Result).username);
+
+                InfoAPIResultINFO asyncResult = null;
+                InfoAPIHandler asyncHandler = Handler(port);
+                asyncHandler.APICallCompleted += (s, e) => asyncResult = (InfoAPIResultINFO)e.InfoAPIResponse.Result;
+                asyncHandler.CallAPIAsync(new InfoAPIParamsINFO());
+                Assert.True(Helpers.WaitFor(() => asyncResult != null));
+                Assert.True(asyncResult.logedin);
+
+                InfoAPIResponse refused = Handler(port, "wrongkey").CallAPI(new InfoAPIParamsINFO());
+                Assert.Equal("checksum_error", refused.error_state);
+            }
+        }
+
+        [Fact]
+        public void RequestCarriesChecksumOverDataAndTableReferences()
+        {
+            InfoAPIHandler handler = Handler(RunningProcess.FreePort());
+            var errors = new List<string>();
+            handler.APICallError += (s, e) => errors.Add(e.error_state);
+            var parameters = new InfoAPIParamsUniversal();
+            parameters.AddTableReference("items", new List<Row> { new Row { name = "a", price = 1.5 } });
+
+            Assert.Throws<InfoAPICallException>(() => handler.CallAPI(parameters));
+
+            Assert.Equal(new[] { "API_CALL_ERROR" }, errors);
+            JObject request = JObject.Parse(handler.QueryString);
+            string data = (string)request["data"];
+            string md5 = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(data + (string)request["req_id"] + "demokey"))).Replace("-", "");
+            Assert.Equal(md5, (string)request["checksum"]);
+            Assert.Equal("info", (string)request["username"]);
+            JObject attachment = JObject.Parse((string)JObject.Parse(data)["databaseattachment"]);
+            JToken table = attachment["items"][0];
+            Assert.Equal("items", (string)table["table_name"]);
+            Assert.Equal("N", (string)table["fields"]["items"][1]["type"]);
+            Assert.Equal(1.5, (double)table["rows"]["items"][0]["price"]);
+        }
+
+        [Fact]
+        public void ReadTableReadsPlainObjectAttachment()
+        {
+            var result = new InfoAPIResultINFO();
+            string attachment = "{\"count\":1,\"items\":[{\"table_name\":\"t\",\"fields\":{\"items\":[]},\"rows\":{\"items\":[{\"name\":\"x\",\"price\":2.5},{\"name\":\"y\",\"price\":3}]}}]}";
+            JsonConvert.PopulateObject(new JObject { ["database_format"] = "PLAIN_OBJ", ["databaseattachment"] = attachment }.ToString(), result);
+
+            var rows = new List<Row>();
+            result.ReadTable("t", rows);
+            Assert.Equal(new[] { "x", "y" }, rows.ConvertAll(r => r.name));
+            Assert.Equal(2.5, rows[0].price);
+
+            var none = new List<Row>();
+            result.ReadTable("other", none);
+            Assert.Empty(none);
+        }
+
+        [Fact]
+        public void DynamicTableChecksFieldTypes()
+        {
+            var table = new InfoAPIDynamicTable();
+            Assert.Throws<Exception>(() => table.AddRow(new[] { "a" }));
+            table.SetFields(new[] { "name", "price,N", "ok,L" });
+            table.AddRow(new[] { "a", "1.5", "true" });
+            Assert.Equal(1.5, (double)table[0].price);
+            Assert.Equal(true, table[0].ok);
+            Assert.ThrowsAny<FormatException>(() => table.AddRow(new[] { "b", "x", "true" }));
+            table.SetFields(new[] { "n,I" });
+            Assert.Throws<Exception>(() => table.AddRow(new[] { "1" }));
+        }
+
+        [Fact]
+        public void AttachmentSaveWritesInsideFolderOnly()
+        {
+            string dir = Helpers.NewDir("attach");
+            var attachment = new InfoAPIAttachment { type = "FILE", file_name = "a.txt", content = Convert.ToBase64String(Encoding.UTF8.GetBytes("hello")) };
+            string saved = attachment.Save(dir);
+            Assert.Equal("hello", File.ReadAllText(saved));
+
+            attachment.file_name = "../evil.txt";
+            Assert.Throws<InvalidOperationException>(() => attachment.Save(dir));
+        }
+    }
+}
