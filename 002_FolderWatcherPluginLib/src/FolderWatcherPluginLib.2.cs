@@ -730,7 +730,14 @@ namespace FolderWatcherPluginLib
                 };
                 var rsa2 = new RSACryptoServiceProvider(cspp);
                 rsa2.FromXmlString(key);
-                result = result.CopyWithPrivateKey(rsa2);
+                try
+                {
+                    result.PrivateKey = rsa2;
+                }
+                catch (PlatformNotSupportedException)
+                {
+                    // Mono cannot set PrivateKey (nor copy one in); its key as loaded already signs RSA-SHA256.
+                }
                 return result;
             }
             else
