@@ -56,7 +56,10 @@ namespace PluginsLib.Plugin
         public void RecieveFile(Socket clientSocket, string counter)
         {
             byte[] clientData = new byte[1024 * FileSize];
-            int receivedBytesLen = clientSocket.Receive(clientData);
+            // The sender closes the connection after the file, so read until then.
+            int receivedBytesLen = 0, read;
+            while ((read = clientSocket.Receive(clientData, receivedBytesLen, clientData.Length - receivedBytesLen, SocketFlags.None)) > 0)
+                receivedBytesLen += read;
 
             if (receivedBytesLen < 4)
             {
