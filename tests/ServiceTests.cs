@@ -83,11 +83,14 @@ namespace InfoWatcher.Tests
             service.Start();
             string newTarget = Helpers.NewDir("svc-out2");
             WriteMoveSettings(newTarget);
+            // The control-file watcher must outlive a garbage collection.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             File.Delete(ControlFile);
             Helpers.DropFile(SettingsPath, "ServiceControl.json", JsonConvert.SerializeObject(new IWSControl { RestartService = true, LoggingLevel = 2 }));
 
             Assert.True(Helpers.WaitFor(() => Log.ToString().Contains("All plugins stopped.")), Log.ToString());
-            Assert.True(Helpers.WaitFor(() => File.ReadAllText(ControlFile).Contains("\"RestartService\":false")));
+            Assert.True(Helpers.WaitFor(() => File.ReadAllText(ControlFile).Contains("\"RestartService\":false")), File.ReadAllText(ControlFile) + Log);
             Assert.Equal(2, Utility.LoggingLevel);
             Helpers.DropFile(Source, "c.txt", "c");
             Assert.True(Helpers.WaitFor(() => File.Exists(Path.Combine(newTarget, "c.txt"))));

@@ -49,6 +49,8 @@ namespace InfoWatcherStarter
         /// </summary>
         private Timer licenceTimer = new Timer(60 * 60 * 1000);
 
+        private FileSystemWatcher settingsListener;
+
         private IContainer components = null;
 
         private static UnicodeEncoding _encoder = new UnicodeEncoding();
@@ -99,9 +101,8 @@ namespace InfoWatcherStarter
             #region Creating watcher for ServiceControlJSON
             try
             {
-                // The watcher is kept only in a local variable, and nothing in this class holds a
-                // reference to it after OnStart returns.
-                FileSystemWatcher settingsListener = new FileSystemWatcher();
+                // Held in a field, so the garbage collector does not end the watcher after OnStart.
+                settingsListener = new FileSystemWatcher();
                 settingsListener.Path = SettingsPath;
                 settingsListener.NotifyFilter = NotifyFilters.FileName
                                     | NotifyFilters.DirectoryName
@@ -250,62 +251,67 @@ namespace InfoWatcherStarter
 
         private void OnServiceControlChanged(Object source, FileSystemEventArgs e)
         {
-            try
+            // One change at a time: the restart's own write-back raises this event again, and that
+            // pass must read the file after it is written.
+            lock (settingsListener)
             {
-                string pathToFile = e.FullPath;
-
-                // The name is compared exactly and is case sensitive, so a file whose name differs
-                // only in case is ignored.
-                if (e.Name.Equals(ServiceControlJSON))
+                try
                 {
-                    if (File.Exists(pathToFile))
-                    {
-                        bool restartFileModified = false;
-                        #region Reading ServiceControlJSON to determine if service need RESTART
-                        FileInfo fInfo = new FileInfo(pathToFile);
-                        // Editors often still hold the file when the event fires; the wait avoids
-                        // a sharing violation on open.
-                        Utility.WaitWhileFileIsLocked(fInfo, false, 120);
-                        using (StreamReader sr = File.OpenText(pathToFile))
-                        {
-                            JsonSerializer js = new JsonSerializer();
-                            serviceControl = (IWSControl)js.Deserialize(sr, typeof(IWSControl));
-                            if (serviceControl != null)
-                            {
-                                UpdateLogSettings(serviceControl);
-                            }
-                            if (serviceControl != null && serviceControl.RestartService == true)
-                            {
-                                // Called while the reader is still open; the file is only
-                                // rewritten after the reader is disposed below.
-                                StartAllPlugins();
-                                restartFileModified = true;
-                            }
-                        }
-                        #endregion
+                    string pathToFile = e.FullPath;
 
-                        #region Changing serviceControl.RestartService to false after restating plugins
-                        // Writing RestartService back as false stops the next Changed event from
-                        // restarting again. This write fires the watcher itself, but that pass
-                        // reads false and only updates the log settings.
-                        if (restartFileModified)
+                    // The name is compared exactly and is case sensitive, so a file whose name differs
+                    // only in case is ignored.
+                    if (e.Name.Equals(ServiceControlJSON))
+                    {
+                        if (File.Exists(pathToFile))
                         {
-                            fInfo = new FileInfo(pathToFile);
+                            bool restartFileModified = false;
+                            #region Reading ServiceControlJSON to determine if service need RESTART
+                            FileInfo fInfo = new FileInfo(pathToFile);
+                            // Editors often still hold the file when the event fires; the wait avoids
+                            // a sharing violation on open.
                             Utility.WaitWhileFileIsLocked(fInfo, false, 120);
-                            using (StreamWriter sw = File.CreateText(pathToFile))
+                            using (StreamReader sr = File.OpenText(pathToFile))
                             {
-                                serviceControl.RestartService = false;
                                 JsonSerializer js = new JsonSerializer();
-                                js.Serialize(sw, serviceControl);
+                                serviceControl = (IWSControl)js.Deserialize(sr, typeof(IWSControl));
+                                if (serviceControl != null)
+                                {
+                                    UpdateLogSettings(serviceControl);
+                                }
+                                if (serviceControl != null && serviceControl.RestartService == true)
+                                {
+                                    // Called while the reader is still open; the file is only
+                                    // rewritten after the reader is disposed below.
+                                    StartAllPlugins();
+                                    restartFileModified = true;
+                                }
                             }
+                            #endregion
+
+                            #region Changing serviceControl.RestartService to false after restating plugins
+                            // Writing RestartService back as false stops the next Changed event from
+                            // restarting again. This write fires the watcher itself, but that pass
+                            // reads false and only updates the log settings.
+                            if (restartFileModified)
+                            {
+                                fInfo = new FileInfo(pathToFile);
+                                Utility.WaitWhileFileIsLocked(fInfo, false, 120);
+                                using (StreamWriter sw = File.CreateText(pathToFile))
+                                {
+                                    serviceControl.RestartService = false;
+                                    JsonSerializer js = new JsonSerializer();
+                                    js.Serialize(sw, serviceControl);
+                                }
+                            }
+                            #endregion
                         }
-                        #endregion
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Utility.WriteLog("IWS OnServiceControlChanged: " + ex.Message + ": \n InnerMessage: " + ex.InnerException?.Message, EventLogType.Warning);
+                catch (Exception ex)
+                {
+                    Utility.WriteLog("IWS OnServiceControlChanged: " + ex.Message + ": \n InnerMessage: " + ex.InnerException?.Message, EventLogType.Warning);
+                }
             }
         }
 
