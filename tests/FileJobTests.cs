@@ -47,7 +47,7 @@ namespace InfoWatcher.Tests
             int port = RunningProcess.FreePort();
             new SocketRecieveSettings(input, "Recv") { DestinationFolder = output, IPAdress = "127.0.0.1", Port = port.ToString() }.SaveToJSON();
             new SocketRecievePlugin(input, "Recv").Start();
-            Helpers.WaitFor(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Close(); return true; } catch (Exception) { return false; } });
+            RunningProcess.WaitForPort(port);
             string content = new string('x', 1000000) + "end";
 
             For("s.bin", content).SendOverSocket("127.0.0.1", port.ToString());

@@ -23,10 +23,15 @@ namespace InfoWatcher.Tests
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            Helpers.WaitFor(() => { try { new TcpClient("127.0.0.1", pPort).Close(); return true; } catch (SocketException) { return false; } });
+            WaitForPort(pPort);
         }
 
         public string Output { get { lock (output) return output.ToString(); } }
+
+        public static bool WaitForPort(int pPort)
+        {
+            return Helpers.WaitFor(() => { try { new TcpClient("127.0.0.1", pPort).Close(); return true; } catch (SocketException) { return false; } });
+        }
 
         public static int FreePort()
         {

@@ -119,13 +119,8 @@ namespace FiscalStub
             {
                 Console.WriteLine("Refused: " + ex.Message);
                 pStatus = 500;
-                return "<env:Envelope xmlns:env=\"http://schemas.xmlsoap.org/soap/envelope/\"><env:Body><env:Fault><faultcode>env:Client</faultcode><faultstring>" + SecurityElementEscape(ex.Message) + "</faultstring></env:Fault></env:Body></env:Envelope>";
+                return "<env:Envelope xmlns:env=\"http://schemas.xmlsoap.org/soap/envelope/\"><env:Body><env:Fault><faultcode>env:Client</faultcode><faultstring>" + System.Security.SecurityElement.Escape(ex.Message) + "</faultstring></env:Fault></env:Body></env:Envelope>";
             }
-        }
-
-        static string SecurityElementEscape(string pText)
-        {
-            return System.Security.SecurityElement.Escape(pText);
         }
 
         static string ReadHead(Stream pStream)
