@@ -46,7 +46,8 @@ namespace InfoWatcher.Tests
         {
             int port = RunningProcess.FreePort();
             new SocketRecieveSettings(input, "Recv") { DestinationFolder = output, IPAdress = "127.0.0.1", Port = port.ToString() }.SaveToJSON();
-            new SocketRecievePlugin(input, "Recv").Start();
+            var receiver = new SocketRecievePlugin(input, "Recv");
+            receiver.Start();
             RunningProcess.WaitForPort(port);
             string content = new string('x', 1000000) + "end";
 
@@ -56,6 +57,9 @@ namespace InfoWatcher.Tests
 
             For("s.bin", "again").SendOverSocket("127.0.0.1", port.ToString());
             Assert.True(Helpers.WaitFor(() => Directory.GetFiles(output).Any(f => Regex.IsMatch(Path.GetFileName(f), @"^s\.bin\d+$") && File.ReadAllText(f) == "again")));
+
+            receiver.Stop();
+            Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", port));
         }
 
         [Fact]

@@ -117,6 +117,11 @@ namespace InfoWatcher.Tests
             string saved = attachment.Save(dir);
             Assert.Equal("hello", File.ReadAllText(saved));
 
+            var second = new InfoAPIAttachment { file_name = "b.txt" };
+            var attachments = new InfoAPIAttachments { items = new List<InfoAPIAttachment> { attachment, second } };
+            Assert.Same(second, attachments.Get("b.txt"));
+            Assert.Null(attachments.Get("c.txt"));
+
             attachment.file_name = "../evil.txt";
             Assert.Throws<InvalidOperationException>(() => attachment.Save(dir));
         }

@@ -18,7 +18,7 @@ namespace InfoAPILib
 
         public InfoAPIAttachment Get(string pName)
         {
-            return Get(pName);
+            return items?.Find(a => a.file_name == pName);
         }
     }
 }

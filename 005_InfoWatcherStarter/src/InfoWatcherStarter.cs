@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using PluginsLib.Plugin;
 using PluginsLib.Classes;
 using Portable;
@@ -249,69 +250,67 @@ namespace InfoWatcherStarter
             Utility.LoggingLevel = serviceControl.LoggingLevel;
         }
 
+        // One change at a time: the restart's own write-back raises this event again, and that
+        // pass must read the file after it is written.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnServiceControlChanged(Object source, FileSystemEventArgs e)
         {
-            // One change at a time: the restart's own write-back raises this event again, and that
-            // pass must read the file after it is written.
-            lock (settingsListener)
+            try
             {
-                try
+                string pathToFile = e.FullPath;
+
+                // The name is compared exactly and is case sensitive, so a file whose name differs
+                // only in case is ignored.
+                if (e.Name.Equals(ServiceControlJSON))
                 {
-                    string pathToFile = e.FullPath;
-
-                    // The name is compared exactly and is case sensitive, so a file whose name differs
-                    // only in case is ignored.
-                    if (e.Name.Equals(ServiceControlJSON))
+                    if (File.Exists(pathToFile))
                     {
-                        if (File.Exists(pathToFile))
+                        bool restartFileModified = false;
+                        #region Reading ServiceControlJSON to determine if service need RESTART
+                        FileInfo fInfo = new FileInfo(pathToFile);
+                        // Editors often still hold the file when the event fires; the wait avoids
+                        // a sharing violation on open.
+                        Utility.WaitWhileFileIsLocked(fInfo, false, 120);
+                        using (StreamReader sr = File.OpenText(pathToFile))
                         {
-                            bool restartFileModified = false;
-                            #region Reading ServiceControlJSON to determine if service need RESTART
-                            FileInfo fInfo = new FileInfo(pathToFile);
-                            // Editors often still hold the file when the event fires; the wait avoids
-                            // a sharing violation on open.
-                            Utility.WaitWhileFileIsLocked(fInfo, false, 120);
-                            using (StreamReader sr = File.OpenText(pathToFile))
+                            JsonSerializer js = new JsonSerializer();
+                            serviceControl = (IWSControl)js.Deserialize(sr, typeof(IWSControl));
+                            if (serviceControl != null)
                             {
-                                JsonSerializer js = new JsonSerializer();
-                                serviceControl = (IWSControl)js.Deserialize(sr, typeof(IWSControl));
-                                if (serviceControl != null)
-                                {
-                                    UpdateLogSettings(serviceControl);
-                                }
-                                if (serviceControl != null && serviceControl.RestartService == true)
-                                {
-                                    // Called while the reader is still open; the file is only
-                                    // rewritten after the reader is disposed below.
-                                    StartAllPlugins();
-                                    restartFileModified = true;
-                                }
+                                UpdateLogSettings(serviceControl);
                             }
-                            #endregion
-
-                            #region Changing serviceControl.RestartService to false after restating plugins
-                            // Writing RestartService back as false stops the next Changed event from
-                            // restarting again. This write fires the watcher itself, but that pass
-                            // reads false and only updates the log settings.
-                            if (restartFileModified)
+                            if (serviceControl != null && serviceControl.RestartService == true)
                             {
-                                fInfo = new FileInfo(pathToFile);
-                                Utility.WaitWhileFileIsLocked(fInfo, false, 120);
-                                using (StreamWriter sw = File.CreateText(pathToFile))
-                                {
-                                    serviceControl.RestartService = false;
-                                    JsonSerializer js = new JsonSerializer();
-                                    js.Serialize(sw, serviceControl);
-                                }
+                                // Called while the reader is still open; the file is only
+                                // rewritten after the reader is disposed below.
+                                StartAllPlugins();
+                                restartFileModified = true;
                             }
-                            #endregion
                         }
+                        #endregion
+
+                        #region Changing serviceControl.RestartService to false after restating plugins
+                        // Writing RestartService back as false stops the next Changed event from
+                        // restarting again. This write fires the watcher itself, but that pass
+                        // reads false and only updates the log settings.
+                        if (restartFileModified)
+                        {
+                            fInfo = new FileInfo(pathToFile);
+                            Utility.WaitWhileFileIsLocked(fInfo, false, 120);
+                            using (StreamWriter sw = File.CreateText(pathToFile))
+                            {
+                                serviceControl.RestartService = false;
+                                JsonSerializer js = new JsonSerializer();
+                                js.Serialize(sw, serviceControl);
+                            }
+                        }
+                        #endregion
                     }
                 }
-                catch (Exception ex)
-                {
-                    Utility.WriteLog("IWS OnServiceControlChanged: " + ex.Message + ": \n InnerMessage: " + ex.InnerException?.Message, EventLogType.Warning);
-                }
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteLog("IWS OnServiceControlChanged: " + ex.Message + ": \n InnerMessage: " + ex.InnerException?.Message, EventLogType.Warning);
             }
         }
 

@@ -103,7 +103,7 @@ namespace PluginsLib.Plugin
 
         public override void Stop()
         {
-            serverSocket.Disconnect(true);
+            serverSocket.Close();
         }
     }
 }
