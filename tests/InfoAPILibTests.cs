@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using InfoAPILib;
@@ -21,6 +23,11 @@ namespace InfoWatcher.Tests
             public double price { get; set; }
         }
 
+        public class Report
+        {
+            public string email { get; set; }
+        }
+
         static InfoAPIHandler Handler(int pPort, string pKey = "demokey")
         {
             return new InfoAPIHandler { APIServerURL = "http://127.0.0.1:" + pPort + "/InfoAPI.aspx", username = "info", password = "apipass", client_id = "DEMO", client_pk = pKey, client_version = "1" };
@@ -30,7 +37,7 @@ namespace InfoWatcher.Tests
         public void CallApiAndAsyncRaiseEventsWithResult()
         {
             int port = RunningProcess.FreePort();
-            using (RunningProcess.InfoAPIStub(port, "[]", "/tmp"))
+            using (RunningProcess.InfoAPIStub(port, "[{\"email\":\"ana@example.test\"}]", "/tmp"))
             {
                 InfoAPIHandler handler = Handler(port);
                 var events = new List<string>();
@@ -51,6 +58,20 @@ namespace InfoWatcher.Tests
 
                 InfoAPIResponse refused = Handler(port, "wrongkey").CallAPI(new InfoAPIParamsINFO());
                 Assert.Equal("checksum_error", refused.error_state);
+
+                // An async error reaches its subscriber once, with the service's own state.
+                var asyncErrors = new List<string>();
+                InfoAPIHandler refusedAsync = Handler(port, "wrongkey");
+                refusedAsync.APICallError += (s, e) => asyncErrors.Add(e.error_state);
+                refusedAsync.CallAPIAsync(new InfoAPIParamsINFO());
+                Assert.True(Helpers.WaitFor(() => asyncErrors.Count > 0));
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(new[] { "checksum_error" }, asyncErrors);
+
+                // An app option no factory knows gets the universal result, filled from the reply.
+                var reports = new List<Report>();
+                ((InfoAPIResult)Handler(port).CallAPI(new InfoAPIParamsUniversal { app_option = "getizvestajimail" }).Result).ReadTable("izvestaji", reports);
+                Assert.Equal("ana@example.test", reports.Single().email);
             }
         }
 
@@ -62,10 +83,18 @@ namespace InfoWatcher.Tests
             handler.APICallError += (s, e) => errors.Add(e.error_state);
             var parameters = new InfoAPIParamsUniversal();
             parameters.AddTableReference("items", new List<Row> { new Row { name = "a", price = 1.5 } });
+            parameters.AddTableReference("array", new[] { new Row { name = "b" } });
+            parameters.AddTableReference("projected", new[] { "c" }.Select(n => new Row { name = n }));
+            dynamic row = new ExpandoObject();
+            row.name = null;
+            row.count = 2;
+            parameters.AddTableReference("dynamic", new List<object> { row });
 
+            Assert.Null(handler.CallAPI(parameters));
+            handler.TriggerInfoAPICallException = true;
             Assert.Throws<InfoAPICallException>(() => handler.CallAPI(parameters));
 
-            Assert.Equal(new[] { "API_CALL_ERROR" }, errors);
+            Assert.Equal(new[] { "API_CALL_ERROR", "API_CALL_ERROR" }, errors);
             JObject request = JObject.Parse(handler.QueryString);
             string data = (string)request["data"];
             string md5 = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(data + (string)request["req_id"] + "demokey"))).Replace("-", "");
@@ -76,6 +105,9 @@ namespace InfoWatcher.Tests
             Assert.Equal("items", (string)table["table_name"]);
             Assert.Equal("N", (string)table["fields"]["items"][1]["type"]);
             Assert.Equal(1.5, (double)table["rows"]["items"][0]["price"]);
+            foreach (int i in new[] { 1, 2 })
+                Assert.Equal(new[] { "name", "price" }, attachment["items"][i]["fields"]["items"].Select(f => (string)f["name"]));
+            Assert.Equal(new[] { "C", "I" }, attachment["items"][3]["fields"]["items"].Select(f => (string)f["type"]));
         }
 
         [Fact]
@@ -92,6 +124,7 @@ namespace InfoWatcher.Tests
 
             var none = new List<Row>();
             result.ReadTable("other", none);
+            new InfoAPIResultINFO().ReadTable("t", none);
             Assert.Empty(none);
         }
 
@@ -106,7 +139,8 @@ namespace InfoWatcher.Tests
             Assert.Equal(true, table[0].ok);
             Assert.ThrowsAny<FormatException>(() => table.AddRow(new[] { "b", "x", "true" }));
             table.SetFields(new[] { "n,I" });
-            Assert.Throws<Exception>(() => table.AddRow(new[] { "1" }));
+            table.AddRow(new[] { "7" });
+            Assert.Equal(7L, (long)table[1].n);
         }
 
         [Fact]
@@ -124,6 +158,7 @@ namespace InfoWatcher.Tests
 
             attachment.file_name = "../evil.txt";
             Assert.Throws<InvalidOperationException>(() => attachment.Save(dir));
+            Assert.False(InfoAPIFile.ByteArrayToFile("/proc/iws/a.txt", new byte[1]));
         }
     }
 }

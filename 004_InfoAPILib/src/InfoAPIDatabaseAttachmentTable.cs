@@ -120,7 +120,7 @@ namespace InfoAPILib
         public string MapPropertyType(Type pType)
         {
             string propertyType = "";
-            switch(pType.Name)
+            switch((Nullable.GetUnderlyingType(pType) ?? pType).Name)
             {
                 case "String":
                 case "Char":
@@ -193,7 +193,8 @@ namespace InfoAPILib
                         IDictionary<string, object> dataItemProperties = dataItem;
                         foreach (KeyValuePair<string, object> item in dataItemProperties)
                         {
-                            AddField(item.Key, item.Value.GetType());
+                            // A null value gives no type; it is taken as text.
+                            AddField(item.Key, item.Value?.GetType() ?? typeof(string));
                         }
                     }
                 }

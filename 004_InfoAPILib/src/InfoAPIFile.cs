@@ -15,20 +15,23 @@ namespace InfoAPILib
                     System.IO.Directory.CreateDirectory(_DirectoryName);
                 }
                 // Open file for writing
-                System.IO.FileStream _FileStream =
+                using (System.IO.FileStream _FileStream =
                    new System.IO.FileStream(_FileName, System.IO.FileMode.Create,
-                                            System.IO.FileAccess.Write);
-                // Writes a block of bytes to this stream using data from
-                // a byte array.
-                _FileStream.Write(_ByteArray, 0, _ByteArray.Length);
+                                            System.IO.FileAccess.Write))
+                {
+                    // Writes a block of bytes to this stream using data from
+                    // a byte array.
+                    _FileStream.Write(_ByteArray, 0, _ByteArray.Length);
 
-                // close file stream
-                _FileStream.Close();
+                    // close file stream
+                    _FileStream.Close();
+                }
             }
             catch (Exception _Exception)
             {
                 Console.WriteLine("Exception caught in process: {0}",
                                    _Exception.ToString());
+                return false;
             }
 
             return true;

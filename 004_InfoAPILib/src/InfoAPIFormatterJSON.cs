@@ -21,12 +21,21 @@ namespace InfoAPILib
         {
             if (pObject is IDynamicMetaObjectProvider)
             {
-                object parsed = JObject.Parse(pSerializedInput);
-                pObject = parsed;
+                // A dynamic contract cannot be populated, so the object's own members are filled as
+                // for a plain object.
+                JsonConvert.PopulateObject(pSerializedInput, pObject, new JsonSerializerSettings { ContractResolver = new ObjectContractResolver() });
             }
             else
             {
                 JsonConvert.PopulateObject(pSerializedInput, pObject);
+            }
+        }
+
+        class ObjectContractResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            protected override Newtonsoft.Json.Serialization.JsonContract CreateContract(System.Type objectType)
+            {
+                return typeof(InfoAPIBase).IsAssignableFrom(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
             }
         }
     }

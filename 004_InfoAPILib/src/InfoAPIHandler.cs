@@ -45,7 +45,7 @@ namespace InfoAPILib
         public string SaveJSONPath = "";
 
         /// <summary>
-        /// Not read by the calls, which throw after an error whether or not this is set.
+        /// Makes an error throw InfoAPICallException even when APICallError has subscribers.
         /// </summary>
         public bool TriggerInfoAPICallException = false;
 
@@ -97,12 +97,12 @@ namespace InfoAPILib
 
 
         /// <summary>
-        /// Always throws InfoAPICallException, even after handlers have run, so a subscriber cannot
-        /// swallow the error.
+        /// Throws InfoAPICallException when nobody handles the error, or when
+        /// TriggerInfoAPICallException is set.
         /// </summary>
         protected virtual void onAPICallError(object sender, InfoAPICallErrorEventArgs e)
         {
-            bool mTriggerException = true;
+            bool mTriggerException = this.TriggerInfoAPICallException;
             if (this.APICallError != null)
             {
                 this.APICallError(this, e);
@@ -229,10 +229,11 @@ namespace InfoAPILib
                 mAPIResponse.is_binary_data = true;
 
 
-                // ContentDisposition throws when the header is missing, because GetHTTPHeaderItem
-                // then yields an empty string.
-                System.Net.Mime.ContentDisposition mContentDisposition = new System.Net.Mime.ContentDisposition(GetHTTPHeaderItem(pHTTPresponse.Headers, "Content-Disposition"));
-                mAPIResponse.binary_data_file_name = mContentDisposition.FileName;
+                // A reply without the header (an error page, say) has no file name; error_state
+                // above keeps its HTTP status.
+                string mDisposition = GetHTTPHeaderItem(pHTTPresponse.Headers, "Content-Disposition");
+                if (mDisposition.Length > 0)
+                    mAPIResponse.binary_data_file_name = new System.Net.Mime.ContentDisposition(mDisposition).FileName;
                 System.Net.Mime.ContentType mContentType = new System.Net.Mime.ContentType(pHTTPresponse.ContentType);
                 mAPIResponse.binary_data_type = mContentType.MediaType;
 
@@ -280,8 +281,8 @@ namespace InfoAPILib
         #region Call API Methods
         /// <summary>
         /// Synchronous call. Transport failures and exceptions thrown while reading the reply go
-        /// through onAPICallError, which always rethrows; the after-call event still fires from
-        /// finally.
+        /// through onAPICallError, which throws unless a subscriber handles them (the call then
+        /// returns null); the after-call event still fires from finally.
         /// </summary>
         public InfoAPIResponse CallAPI(InfoAPIParams pAPIParams)
         {
@@ -363,8 +364,8 @@ namespace InfoAPILib
         }
 
         /// <summary>
-        /// async void: exceptions thrown by the error event cannot be awaited or caught by the
-        /// caller, so results only arrive through the events.
+        /// async void: results and errors only arrive through the events; an error nobody
+        /// subscribes to throws where the caller cannot catch it.
         /// </summary>
         public async void CallAPIAsync(InfoAPIParams pAPIParams)
         {
@@ -385,9 +386,8 @@ namespace InfoAPILib
                 NameValueCollection POSTVars = GetPostVars();
                 // Posts the same form fields as CallAPI, built from QueryString by GetPostVars.
                 byte[] mResponse = await mWebClient.UploadValuesTaskAsync(convertedUri, "POST", POSTVars);
-                // Decoded with the machine's default code page, unlike the synchronous path, which
-                // takes RestSharp's Content.
-                this.ResponseString = Encoding.Default.GetString(mResponse);
+                // The reply is UTF-8 JSON, as RestSharp's Content reads it on the synchronous path.
+                this.ResponseString = Encoding.UTF8.GetString(mResponse);
 
                 // No HTTP reply is passed, so this path always treats the reply as structured and
                 // never as a file download.
@@ -408,8 +408,7 @@ namespace InfoAPILib
                 }
                 else
                 {
-                    // Unlike CallAPI, a non-OK reply is reported through the error event here and
-                    // therefore throws.
+                    // Unlike CallAPI, a non-OK reply is reported through the error event here.
                     InfoAPICallErrorEventArgs mAPICallErrorEventArgs = new InfoAPICallErrorEventArgs();
                     mAPICallErrorEventArgs.error_message = mAPIResponse.error_message;
                     mAPICallErrorEventArgs.error_state = mAPIResponse.error_state;
@@ -419,10 +418,9 @@ namespace InfoAPILib
                 }
 
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is InfoAPICallException))
             {
-                // The InfoAPICallException thrown from the error event above also lands here and
-                // is raised again under API_EXECUTE_ERROR.
+                // An InfoAPICallException from the error event above has been reported already.
                 InfoAPICallErrorEventArgs mAPICallErrorEventArgs = new InfoAPICallErrorEventArgs();
                 mAPICallErrorEventArgs.error_state = "API_EXECUTE_ERROR";
                 mAPICallErrorEventArgs.error_message = e.Message;
@@ -430,6 +428,7 @@ namespace InfoAPILib
             }
             finally
             {
+                mWebClient.Dispose();
                 onAPICallAfterCall(this, new InfoAPICallAfterCallEventArgs());
             }
         }

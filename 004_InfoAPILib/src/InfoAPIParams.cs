@@ -147,12 +147,13 @@ namespace InfoAPILib
 
         /// <summary>
         /// Only PLAIN_OBJ is unpacked; for other formats the previous unpacked value is left as is.
+        /// No attachment unpacks to null.
         /// </summary>
         public void UnpackDatabaseAttachment()
         {
             if (this.database_format=="PLAIN_OBJ")
             {
-                this.DataBaseAttachmentUnpacked = JsonConvert.DeserializeObject<InfoAPIDatabaseAttachment>(this.DataBaseAttachment);
+                this.DataBaseAttachmentUnpacked = this.DataBaseAttachment == null ? null : JsonConvert.DeserializeObject<InfoAPIDatabaseAttachment>(this.DataBaseAttachment);
             }
         }
         

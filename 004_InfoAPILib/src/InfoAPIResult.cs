@@ -146,6 +146,8 @@ namespace InfoAPILib
                     return Convert.ToBoolean(pValue);
                 case "N":
                     return Convert.ToDouble(pValue);
+                case "I":
+                    return Convert.ToInt64(pValue);
                 case "D":
                     return Convert.ToDateTime(pValue);
                 default:

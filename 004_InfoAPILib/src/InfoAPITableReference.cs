@@ -52,10 +52,10 @@ namespace InfoAPILib
             {
                 if (data != null)
                 {
+                    // The element type of the IEnumerable<T> it implements: a list, an array or a
+                    // projection such as Select.
                     Type listType = data.GetType();
-                    return listType.IsGenericType ?
-                        listType.GetGenericArguments()[0] :
-                        listType.BaseType.GetGenericArguments()[0];
+                    return listType.GetInterface("IEnumerable`1").GetGenericArguments()[0];
                 }
                 else
                     return null;

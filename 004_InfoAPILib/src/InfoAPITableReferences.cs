@@ -39,8 +39,8 @@ namespace InfoAPILib
             InfoAPITableReference mTableReference = new InfoAPITableReference();
             mTableReference.table_name = pTableName;
             mTableReference.SetData(pTableData);
-            this.items.Add(mTableReference);
             this.ItemsDictionary.Add(pTableName, mTableReference);
+            this.items.Add(mTableReference);
         }
 
         public void Add<T>(string pTableName, IEnumerable<object> pTableData)
@@ -48,8 +48,8 @@ namespace InfoAPILib
             InfoAPITableReference mTableReference = new InfoAPITableReference();
             mTableReference.table_name = pTableName;
             mTableReference.SetData<T>(pTableData);
-            this.items.Add(mTableReference);
             this.ItemsDictionary.Add(pTableName, mTableReference);
+            this.items.Add(mTableReference);
         }
 
         /// <summary>
