@@ -75,6 +75,12 @@ namespace InfoWatcher.Tests
             Assert.True(File.Exists(Path.Combine(Source, "b.dat")));
             Assert.Contains("Plugin class not found: NoSuchPlugin", Log.ToString());
             Assert.Contains("MoveTxt Started.", Log.ToString());
+
+            service.Call("OnStop");
+            Assert.Contains("All plugins stopped.", Log.ToString());
+            Helpers.DropFile(Source, "e.txt", "e");
+            System.Threading.Thread.Sleep(1000);
+            Assert.False(File.Exists(Path.Combine(Target, "e.txt")));
         }
 
         [Fact]

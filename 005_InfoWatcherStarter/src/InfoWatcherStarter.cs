@@ -239,6 +239,7 @@ namespace InfoWatcherStarter
 
         protected override void OnStop()
         {
+            StopAllPlugins();
             Utility.WriteLog("InfoWatcherStarter Stopped.", EventLogType.Information);
         }
 
