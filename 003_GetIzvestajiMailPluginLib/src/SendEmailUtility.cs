@@ -41,63 +41,65 @@ namespace GetIzvestajiMailPluginLib
             bool errorHappen = false;
             try
             {
-                MailMessage mail = new MailMessage();
-                SmtpClient smtpServer = new SmtpClient(pEmailDTO.smtpClient);
-
-                mail.From = new MailAddress(pEmailDTO.senderEmail);
-
-                foreach (string mailAddress in pEmailDTO.receptionsList)
+                // Disposing the message also closes its attachment files, on a failed send too.
+                using (MailMessage mail = new MailMessage())
+                using (SmtpClient smtpServer = new SmtpClient(pEmailDTO.smtpClient))
                 {
-                    mail.To.Add(mailAddress);
-                }
+                    mail.From = new MailAddress(pEmailDTO.senderEmail);
 
-                foreach (string attachFile in pEmailDTO.attachmentList)
-                {
-                    // Missing files are skipped and noted, so the mail still goes out without
-                    // them.
-                    if (System.IO.File.Exists(attachFile))
+                    foreach (string mailAddress in pEmailDTO.receptionsList)
                     {
-                        Attachment attachment = new Attachment(attachFile);
-                        mail.Attachments.Add(attachment);
+                        mail.To.Add(mailAddress);
                     }
-                    else
+
+                    foreach (string attachFile in pEmailDTO.attachmentList)
                     {
-                        errorHappen = true;
-                        attachErrors += "Ne postoji datoteka: " + attachFile;
-                        attachErrors += "\n";
+                        // Missing files are skipped and noted, so the mail still goes out without
+                        // them.
+                        if (System.IO.File.Exists(attachFile))
+                        {
+                            Attachment attachment = new Attachment(attachFile);
+                            mail.Attachments.Add(attachment);
+                        }
+                        else
+                        {
+                            errorHappen = true;
+                            attachErrors += "Ne postoji datoteka: " + attachFile;
+                            attachErrors += "\n";
+                        }
                     }
-                }
 
-                mail.Subject = pEmailDTO.subject;
-                mail.IsBodyHtml = pEmailDTO.isBodyHTML;
-                mail.Body = pEmailDTO.body;
+                    mail.Subject = pEmailDTO.subject;
+                    mail.IsBodyHtml = pEmailDTO.isBodyHTML;
+                    mail.Body = pEmailDTO.body;
 
-                if (!String.IsNullOrEmpty(pEmailDTO.signature))
-                {
-                    // The signature is appended after a blank line; with an HTML body this line
-                    // break does not render.
-                    mail.Body += "\n\n";
-                    mail.Body += pEmailDTO.signature;
-                }
-
-                smtpServer.Port = pEmailDTO.port;
-                smtpServer.Credentials = new NetworkCredential(pEmailDTO.username, pEmailDTO.password);
-                smtpServer.EnableSsl = pEmailDTO.isSSL;
-
-                smtpServer.Send(mail);
-
-                // Releases the attachment file handles so the caller can delete the files after
-                // sending.
-                foreach (Attachment attachment in mail.Attachments)
-                {
-                    attachment.Dispose();
-                }
-
-                if (pEmailDTO.showLogInConsole)
-                {
-                    if (errorHappen)
+                    if (!String.IsNullOrEmpty(pEmailDTO.signature))
                     {
-                    Console.WriteLine(attachErrors);
+                        // The signature is appended after a blank line; with an HTML body this line
+                        // break does not render.
+                        mail.Body += "\n\n";
+                        mail.Body += pEmailDTO.signature;
+                    }
+
+                    smtpServer.Port = pEmailDTO.port;
+                    smtpServer.Credentials = new NetworkCredential(pEmailDTO.username, pEmailDTO.password);
+                    smtpServer.EnableSsl = pEmailDTO.isSSL;
+
+                    smtpServer.Send(mail);
+
+                    // Releases the attachment file handles so the caller can delete the files after
+                    // sending.
+                    foreach (Attachment attachment in mail.Attachments)
+                    {
+                        attachment.Dispose();
+                    }
+
+                    if (pEmailDTO.showLogInConsole)
+                    {
+                        if (errorHappen)
+                        {
+                        Console.WriteLine(attachErrors);
+                        }
                     }
                 }
             }

@@ -99,6 +99,8 @@ namespace GetIzvestajiMailPluginLib.API
             InfoAPIResponse response = null;
 
             response = APIHandler.CallAPI(APIParams);
+            if (response == null)
+                return "API FUNKCIJA NIJE POZVANA";
 
             return response.error_state + " " + response.error_message;
         }

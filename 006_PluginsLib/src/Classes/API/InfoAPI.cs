@@ -82,8 +82,8 @@ namespace PluginsLib.Classes.API
         }
 
         /// <summary>
-        /// Sends an INFO request and returns its status and message as one string; a null response
-        /// here throws a null-reference exception.
+        /// Sends an INFO request and returns its status and message as one string, or a note that
+        /// the call gave no response.
         /// </summary>
         public string InfoAPITest()
         {
@@ -108,6 +108,8 @@ namespace PluginsLib.Classes.API
             InfoAPIResponse response = null;
 
             response = APIHandler.CallAPI(this.APIParams);
+            if (response == null)
+                return "API FUNKCIJA NIJE POZVANA";
 
             return response.error_state+" "+response.error_message;
         }
