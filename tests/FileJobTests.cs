@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using FolderWatcherPluginLib;
 using SocketRecievePlugin = PluginsLib.Plugin.SocketRecievePlugin;
 using Xunit;
@@ -39,6 +40,12 @@ namespace InfoWatcher.Tests
             For("a.txt", "copied").Copy(output);
             Assert.Equal("copied", File.ReadAllText(Path.Combine(output, "a.txt")));
             Assert.True(File.Exists(Path.Combine(input, "a.txt")));
+
+            // A file gone before the move is reported, not waited for (both Functions classes).
+            var gone = new FileSystemEventArgs(WatcherChangeTypes.Created, input, "gone.txt");
+            Assert.True(Task.Run(() => Assert.Throws<FileNotFoundException>(() => new Functions(gone).Move(output))).Wait(5000));
+            PluginsLib.Plugin.Functions.FileArgs = gone;
+            Assert.True(Task.Run(() => Assert.Throws<FileNotFoundException>(() => PluginsLib.Plugin.Functions.Copy(output))).Wait(5000));
         }
 
         [Fact]
@@ -49,6 +56,7 @@ namespace InfoWatcher.Tests
             var receiver = new SocketRecievePlugin(input, "Recv");
             receiver.Start();
             RunningProcess.WaitForPort(port);
+            Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => new SocketRecievePlugin(input, "Recv").Start());
             string content = new string('x', 1000000) + "end";
 
             For("s.bin", content).SendOverSocket("127.0.0.1", port.ToString());
@@ -86,8 +94,10 @@ namespace InfoWatcher.Tests
             Assert.Matches(@"2\. 205 +1\.50", ticket);
             Assert.Contains("Espresso sa mlekom i s\n", ticket);
 
+            StringWriter log = Helpers.CaptureLog();
             For("not-an-order.json", "garbage").RestoranPrint();
-            Assert.False(File.Exists(Path.Combine(input, "not-an-order.json")));
+            Assert.True(File.Exists(Path.Combine(input, "not-an-order.json")));
+            Assert.Contains("RestoranPrint [not-an-order.json]", log.ToString());
         }
 
         [Fact]

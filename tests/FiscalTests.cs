@@ -42,7 +42,7 @@ namespace InfoWatcher.Tests
 
         static bool SignatureVerifies(string pFile)
         {
-            XmlDocument doc = new XmlDocument { PreserveWhitespace = false };
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(pFile);
             SignedXml signed = new SignedXml(doc);
             signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
@@ -52,14 +52,14 @@ namespace InfoWatcher.Tests
         [Fact]
         public void TxtGivesHexSignatureThatVerifies()
         {
-            Fiscalize("racun.txt", "IIC=ABC|2026");
+            Fiscalize("racun.txt", "IIC=ABČ|2026");
 
             string hex = File.ReadAllText(Path.Combine(output, "racun_sign.txt"));
             byte[] signature = new byte[hex.Length / 2];
             for (int i = 0; i < signature.Length; i++)
                 signature[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
             RSA key = (RSA)new X509Certificate2(Path.Combine(Certs, "kasa.crt")).PublicKey.Key;
-            Assert.True(key.VerifyData(Encoding.ASCII.GetBytes("IIC=ABC|2026"), signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            Assert.True(key.VerifyData(Encoding.UTF8.GetBytes("IIC=ABČ|2026"), signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
         }
 
         [Fact]
@@ -74,6 +74,20 @@ namespace InfoWatcher.Tests
                 string fic = Regex.Match(answer, "<FIC>(.{36})</FIC>").Groups[1].Value;
                 Assert.NotEqual("", fic);
                 Assert.Contains("FIC " + fic + " for IIC 0123456789ABCDEF0123456789ABCDEF", stub.Output);
+            }
+        }
+
+        [Fact]
+        public void PluginsLibFunctionsSendXmlWithLocalLettersAsSigned()
+        {
+            int port = RunningProcess.FreePort();
+            using (new RunningProcess("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FiscalStub.exe") + " " + Path.Combine(Certs, "server.pfx") + " test " + port, port))
+            {
+                File.WriteAllText(Path.Combine(input, "kupac.xml"), Invoice.Replace("TotPrice", "Kupac=\"Čović\" TotPrice"));
+                PluginsLib.Plugin.Functions.FileArgs = new FileSystemEventArgs(WatcherChangeTypes.Created, input, "kupac.xml");
+                PluginsLib.Plugin.Functions.MneFiskalizacija(Path.Combine(Certs, "kasa.pfx"), "test", output, "_sign", "https://localhost:" + port + "/fs");
+
+                Assert.Matches("<FIC>.{36}</FIC>", File.ReadAllText(Path.Combine(output, "kupac_sign.xml")));
             }
         }
 
@@ -103,7 +117,7 @@ namespace InfoWatcher.Tests
 
             Assert.True(File.Exists(Path.Combine(output, "racun_sign_err.txt")));
             Assert.False(File.Exists(Path.Combine(output, "racun_sign.txt")));
-            Assert.NotEqual("", File.ReadAllText(Path.Combine(output, "racun2.txt")));
+            Assert.NotEqual("", File.ReadAllText(Path.Combine(output, "racun2_sign_err.txt")));
         }
     }
 }

@@ -29,6 +29,7 @@ namespace InfoWatcher.Tests
             Assert.Equal(dir, plugins[0].SettingsPath);
             Assert.Contains("Plugin class not found: Nope", log.ToString());
             Assert.Null(Utility.ReadPluginListFromJSON(Path.Combine(dir, "missing.json")));
+            Assert.Null(FolderWatcherLib.Classes.Utility.CreatePluginInstance(new SerializablePlugin("Nope", "X", dir)));
         }
 
         [Fact]

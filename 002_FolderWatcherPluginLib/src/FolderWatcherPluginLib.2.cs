@@ -88,8 +88,8 @@ namespace FolderWatcherPluginLib
                 string sourcePath = FileArgs.FullPath;
                 string targetPath = Path.Combine(DestinationFolder, FileArgs.Name);
                 FileInfo file = new FileInfo(sourcePath);
-                //čeka se da se završi rad sa fajlom
-                while (IsFileLocked(file))
+                //čeka se da se završi rad sa fajlom; a missing file is not waited for, the move or copy reports it
+                while (File.Exists(sourcePath) && IsFileLocked(file))
                 {
                     Thread.Sleep(500);
                 }
@@ -108,8 +108,8 @@ namespace FolderWatcherPluginLib
                 string sourcePath = FileArgs.FullPath;
                 string targetPath = Path.Combine(DestinationFolder, FileArgs.Name);
                 FileInfo file = new FileInfo(sourcePath);
-                //čeka se da se završi rad sa fajlom
-                while (IsFileLocked(file))
+                //čeka se da se završi rad sa fajlom; a missing file is not waited for, the move or copy reports it
+                while (File.Exists(sourcePath) && IsFileLocked(file))
                 {
                     Thread.Sleep(500);
                 }
@@ -130,7 +130,6 @@ namespace FolderWatcherPluginLib
         {
             IPAddress address = IPAddress.Parse(IPAdress);
             IPEndPoint endPoint = new IPEndPoint(address, int.Parse(Port));
-            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 
             string fileName = FileArgs.FullPath;
             FileInfo filW = new FileInfo(fileName);
@@ -150,9 +149,12 @@ namespace FolderWatcherPluginLib
             fileNameLen.CopyTo(clientData, 0);
             fileNameByte.CopyTo(clientData, 4);
             fileData.CopyTo(clientData, 4 + fileNameByte.Length);
-            socket.Connect(endPoint);
-            socket.Send(clientData);
-            socket.Close();
+            using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP))
+            {
+                socket.Connect(endPoint);
+                socket.Send(clientData);
+                socket.Close();
+            }
         }
 
         /// <summary>
@@ -323,10 +325,9 @@ namespace FolderWatcherPluginLib
             {
                 //error pri potpisivanju
                 Utility.WriteLog(FileArgs.FullPath + " SignAndSendMNE: " + ex.Message, EventLogType.Error);
-                // The value from AddSufixToFile is replaced on the next line. The error file is
-                // always <original name without extension>.txt.
+                // The error file is <name><Sufix>_err.txt, for example "racun_sign_err.txt".
                 string name = AddSufixToFile(FileArgs.Name, Sufix + "_err");
-                name = Path.GetFileNameWithoutExtension(FileArgs.Name) + ".txt";
+                name = Path.GetFileNameWithoutExtension(name) + ".txt";
                 string outPath = Path.Combine(OutputFolder, name);
                 File.WriteAllText(outPath, ex.Message);
             }
@@ -341,7 +342,8 @@ namespace FolderWatcherPluginLib
         private void SaveXMLToFile(XmlDocument doc, string OutputFolder, string Sufix)
         {
             XmlWriterSettings settings = new XmlWriterSettings();
-            settings.Indent = true;
+            // Indenting would add whitespace inside the signed element and break its signature.
+            settings.Indent = false;
 
             string sourceFile = FileArgs.Name;
             // For example, "racun.xml.offline" becomes "racun.xml", so the saved file keeps the
@@ -392,9 +394,7 @@ namespace FolderWatcherPluginLib
                     // cert.PrivateKey is null when the certificate found has no usable key. The
                     // resulting exception is handled by the catch below.
                     RSA rsa = cert.PrivateKey as RSA;
-                    // ASCII encoding turns every non-ASCII character into '?'. The signature
-                    // covers those bytes, not the original text.
-                    byte[] txtBytes = Encoding.ASCII.GetBytes(fileText);
+                    byte[] txtBytes = Encoding.UTF8.GetBytes(fileText);
                     byte[] signedText = rsa.SignData(txtBytes,HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                     string SignedTextLOW = BitConverter.ToString(signedText).Replace("-", string.Empty);
 
@@ -706,6 +706,10 @@ namespace FolderWatcherPluginLib
                 }
 
             }
+            finally
+            {
+                response?.Close();
+            }
         }
 
         private X509Certificate2 GetCertificate(string CertificatePath, string CertificatePassword)
@@ -786,8 +790,8 @@ namespace FolderWatcherPluginLib
 
         /// <summary>
         /// FontSize and BrojKaraktera are parsed as integers. The latter is the line width in
-        /// characters used to wrap and pad the ticket. The input file is deleted in every case,
-        /// including when printing fails.
+        /// characters used to wrap and pad the ticket. The input file is deleted once printed; a
+        /// failure is logged and the file is kept.
         /// </summary>
         public void RestoranPrint(string FontSize = "10", string BrojKaraktera = "22")
         {
@@ -808,17 +812,14 @@ namespace FolderWatcherPluginLib
                 p.PrinterSettings.PrinterName = objekatZaStampu.ImePrintera;
                 p.PrintPage += new PrintPageEventHandler(PrintingHandler);
                 p.Print();
-            }
-            catch (Exception)
-            {
-                //ništa tu nema :(
-            }
-            finally
-            {
                 if (File.Exists(FileArgs.FullPath))
                 {
                     File.Delete(FileArgs.FullPath);
                 }
+            }
+            catch (Exception ex)
+            {
+                Utility.WriteLog("RestoranPrint [" + FileArgs.Name + "]: " + ex.Message, EventLogType.Error);
             }
         }
 
@@ -928,7 +929,9 @@ namespace FolderWatcherPluginLib
 
                 // The font is drawn 2 points larger than the configured size. Because the font is
                 // monospaced, the character count maps directly to width.
-                g.DrawString(stavkaTekst, new Font(font, _FontSize + 2, pBold ? FontStyle.Bold : FontStyle.Regular), new SolidBrush(Color.Black), x, y + cY);
+                using (Font f = new Font(font, _FontSize + 2, pBold ? FontStyle.Bold : FontStyle.Regular))
+                using (SolidBrush brush = new SolidBrush(Color.Black))
+                    g.DrawString(stavkaTekst, f, brush, x, y + cY);
                 cY = cY + yOffset;
             }
 

@@ -28,6 +28,10 @@ namespace FolderWatcherPluginLib
         /// of the last accepted one is dropped.
         /// </summary>
         private TimeSpan delay = new TimeSpan(0,0,0,0,500);
+        /// <summary>
+        /// Events run on parallel tasks, so the check and update of the last file happen under this lock.
+        /// </summary>
+        private readonly object lastUsedFileLock = new object();
 
         /// <summary>
         ///  CONSTRUCTOR: FolderWatcherPlugin
@@ -137,6 +141,7 @@ namespace FolderWatcherPluginLib
                 watcher.Created -= new FileSystemEventHandler(OnCreated);
                 watcher.Deleted -= new FileSystemEventHandler(OnDeleted);
                 watcher.Renamed -= new RenamedEventHandler(OnCreated);
+                AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(LoadDLLAtRunTime);
                 // Stops new events; work already handed to Task.Run keeps running.
                 watcher.EnableRaisingEvents = false;
                 watcher.Dispose();
@@ -164,29 +169,32 @@ namespace FolderWatcherPluginLib
                     string fullPath = path;
                     FileInfo fileInfo = new FileInfo(fullPath);
                     TimeSpan difference = new TimeSpan(0);
-                    // First event: there is nothing to compare with, so it is recorded and
-                    // processed, and the logged difference stays zero.
-                    if (LastUsedFile == null)
+                    lock (lastUsedFileLock)
                     {
-                        LastUsedFile = fileInfo;
-                        LastUsedFileTime = DateTime.Now;
-                    }
-                    else
-                    {
-                        DateTime now = DateTime.Now;
-                        difference = now - LastUsedFileTime;
-                        // Example: the same path at t and at t+300 ms differs by less than 500 ms
-                        // and is dropped; a different path, or the same one after 500 ms, is
-                        // processed and becomes the new reference.
-                        if ((LastUsedFile.FullName == fileInfo.FullName) && (difference < delay))
-                        {
-                            // samo se prepisuje file, ne dodaje se nista novo
-                            return;
-                        }
-                        else
+                        // First event: there is nothing to compare with, so it is recorded and
+                        // processed, and the logged difference stays zero.
+                        if (LastUsedFile == null)
                         {
                             LastUsedFile = fileInfo;
                             LastUsedFileTime = DateTime.Now;
+                        }
+                        else
+                        {
+                            DateTime now = DateTime.Now;
+                            difference = now - LastUsedFileTime;
+                            // Example: the same path at t and at t+300 ms differs by less than 500 ms
+                            // and is dropped; a different path, or the same one after 500 ms, is
+                            // processed and becomes the new reference.
+                            if ((LastUsedFile.FullName == fileInfo.FullName) && (difference < delay))
+                            {
+                                // samo se prepisuje file, ne dodaje se nista novo
+                                return;
+                            }
+                            else
+                            {
+                                LastUsedFile = fileInfo;
+                                LastUsedFileTime = DateTime.Now;
+                            }
                         }
                     }
 

@@ -32,58 +32,60 @@ namespace PluginsLib.Classes
             bool prikaziLog = false;
             try
             {
-                MailMessage m = new MailMessage();
-                SmtpClient sc = new SmtpClient(pEmailDTO.smtpClient);
-
-                m.From = new MailAddress(pEmailDTO.senderEmail);
-                foreach (string r in pEmailDTO.receptionsList)
+                // Disposing the message also closes its attachment files.
+                using (MailMessage m = new MailMessage())
+                using (SmtpClient sc = new SmtpClient(pEmailDTO.smtpClient))
                 {
-                    m.To.Add(r);
-                }
-                foreach (string a in pEmailDTO.attachmentList)
-                {
-                    // A missing file is skipped rather than failing the send; the mail still goes
-                    // out without it.
-                    if (System.IO.File.Exists(a))
+                    m.From = new MailAddress(pEmailDTO.senderEmail);
+                    foreach (string r in pEmailDTO.receptionsList)
                     {
-                        System.Net.Mail.Attachment attachment = new Attachment(a);
-                        m.Attachments.Add(attachment);
+                        m.To.Add(r);
                     }
-                    else {
-                        prikaziLog = true;
-                        strLog += "Ne postoji datoteka: " + a;
-                        strLog += "\n";
-                    }
-                }
-
-                m.Subject = pEmailDTO.subject;
-                m.IsBodyHtml = pEmailDTO.isBodyHTML;
-                m.Body = pEmailDTO.body;
-                // The signature is appended as plain text after two newlines, even when the body
-                // is HTML.
-                if (!string.IsNullOrEmpty(pEmailDTO.signature))
-                {
-                    m.Body += "\n\n";
-                    m.Body += pEmailDTO.signature;
-                }
-
-                // The port is always assigned, so a zero in the DTO replaces the client's default
-                // port.
-                sc.Port = pEmailDTO.port;
-                sc.Credentials = new NetworkCredential(pEmailDTO.username, pEmailDTO.password);
-                sc.EnableSsl = pEmailDTO.isSSL;
-
-                sc.Send(m);
-                // Missing-attachment notes reach the console only after a successful send and only
-                // when logging is enabled.
-                if(pEmailDTO.showLogInConsole)
-                {
-                    if (prikaziLog)
+                    foreach (string a in pEmailDTO.attachmentList)
                     {
-                        Console.WriteLine(strLog);
+                        // A missing file is skipped rather than failing the send; the mail still goes
+                        // out without it.
+                        if (System.IO.File.Exists(a))
+                        {
+                            System.Net.Mail.Attachment attachment = new Attachment(a);
+                            m.Attachments.Add(attachment);
+                        }
+                        else {
+                            prikaziLog = true;
+                            strLog += "Ne postoji datoteka: " + a;
+                            strLog += "\n";
+                        }
                     }
+
+                    m.Subject = pEmailDTO.subject;
+                    m.IsBodyHtml = pEmailDTO.isBodyHTML;
+                    m.Body = pEmailDTO.body;
+                    // The signature is appended as plain text after two newlines, even when the body
+                    // is HTML.
+                    if (!string.IsNullOrEmpty(pEmailDTO.signature))
+                    {
+                        m.Body += "\n\n";
+                        m.Body += pEmailDTO.signature;
+                    }
+
+                    // The port is always assigned, so a zero in the DTO replaces the client's default
+                    // port.
+                    sc.Port = pEmailDTO.port;
+                    sc.Credentials = new NetworkCredential(pEmailDTO.username, pEmailDTO.password);
+                    sc.EnableSsl = pEmailDTO.isSSL;
+
+                    sc.Send(m);
+                    // Missing-attachment notes reach the console only after a successful send and only
+                    // when logging is enabled.
+                    if(pEmailDTO.showLogInConsole)
+                    {
+                        if (prikaziLog)
+                        {
+                            Console.WriteLine(strLog);
+                        }
+                    }
+
                 }
-                
             }
             catch (Exception ex)
             {

@@ -157,8 +157,9 @@ namespace PluginsLib.Classes
 				}
 
 			}
-			catch( Exception )
+			catch( Exception ex )
 			{
+				WriteLog( "ReadPluginListFromJSON: " + ex.Message, EventLogType.Error );
 				return null;
 			}
 

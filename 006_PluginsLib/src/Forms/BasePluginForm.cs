@@ -59,7 +59,10 @@ namespace PluginsLib.Forms
 			if( PluginInstance != null )
 				PluginInstance.Start();
 			else
+			{
+				( sender as Button ).Enabled = true;
 				MessageBox.Show( "Plugin " + GetPluginName() + " not initialized! Class not found." );
+			}
 		}
 
 		/// <summary>
@@ -69,6 +72,7 @@ namespace PluginsLib.Forms
 		{
 			if( PluginInstance != null )
 				PluginInstance.Stop();
+			TestRunButton.Enabled = true;
 		}
 	}
 }

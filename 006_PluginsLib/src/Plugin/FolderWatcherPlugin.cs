@@ -67,18 +67,15 @@ namespace PluginsLib.Plugin
                 if (Settings.OnCreated)
                 {
                     watcher.Created -= new FileSystemEventHandler(OnCreated);
-                    watcher.Created += new FileSystemEventHandler(OnCreated);
                 }
                 if (Settings.OnDeleted)
                 {
                     watcher.Deleted -= new FileSystemEventHandler(OnDeleted);
-                    watcher.Deleted += new FileSystemEventHandler(OnDeleted);
                 }
 
                 if (Settings.OnRenamed)
                 {
                     watcher.Renamed -= new RenamedEventHandler(OnCreated);
-                    watcher.Renamed += new RenamedEventHandler(OnCreated);
                 }
                 watcher.EnableRaisingEvents = false;
                 watcher.Dispose();
@@ -101,7 +98,9 @@ namespace PluginsLib.Plugin
                     var path = fullPath;
                     FileInfo fileInfo = new FileInfo(path);
 
-                    while (Utility.IsFileLocked(fileInfo))
+                    // At most 120 s; a file still locked then makes the action below fail and be logged.
+                    int waited = 0;
+                    while (Utility.IsFileLocked(fileInfo) && waited++ < 240)
                     {
                         System.Threading.Thread.Sleep(500);
                         Utility.WriteLog(PluginName + " : file " + path + " LOCKED", EventLogType.Details);

@@ -56,7 +56,7 @@ namespace PluginsLib.Plugin
                 var destination = Path.Combine(DestinationFolder, FileArgs.Name);
                 FileInfo fileInfo = new FileInfo(source);
 
-                while (IsFileLocked(fileInfo))
+                while (File.Exists(source) && IsFileLocked(fileInfo))
                 {
                     Thread.Sleep(500);
                 }
@@ -74,7 +74,7 @@ namespace PluginsLib.Plugin
                 var destination = Path.Combine(DestinationFolder, FileArgs.Name);
                 FileInfo fileInfo = new FileInfo(source);
 
-                while (IsFileLocked(fileInfo))
+                while (File.Exists(source) && IsFileLocked(fileInfo))
                 {
                     Thread.Sleep(500);
                 }
@@ -87,11 +87,10 @@ namespace PluginsLib.Plugin
         {
             IPAddress ipAddress = IPAddress.Parse(IPAdress);
             IPEndPoint ipEndPoint = new IPEndPoint(ipAddress, int.Parse(Port));
-            Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
             var path = FileArgs.FullPath;
             FileInfo fileInfo = new FileInfo(path);
 
-            while (Utility.IsFileLocked(fileInfo))
+            while (File.Exists(path) && Utility.IsFileLocked(fileInfo))
             {
                 Thread.Sleep(500);
             }
@@ -105,9 +104,12 @@ namespace PluginsLib.Plugin
             bFileName.CopyTo(package, 4);
             bFileContent.CopyTo(package, 4 + bFileName.Length);
 
-            clientSocket.Connect(ipEndPoint);
-            clientSocket.Send(package);
-            clientSocket.Close();
+            using (Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP))
+            {
+                clientSocket.Connect(ipEndPoint);
+                clientSocket.Send(package);
+                clientSocket.Close();
+            }
         }
 
         public static void SignAndSendMNE(string CertificatePath, string CertificatePassword, string OutputFolder,string Sufix ,string SendToURL)
@@ -128,7 +130,7 @@ namespace PluginsLib.Plugin
                     var path = FileArgs.FullPath;
                     FileInfo fileInfo = new FileInfo(path);
 
-                    while (Utility.IsFileLocked(fileInfo))
+                    while (File.Exists(path) && Utility.IsFileLocked(fileInfo))
                     {
                         Thread.Sleep(500);
                     }
@@ -222,7 +224,7 @@ namespace PluginsLib.Plugin
                 Utility.WriteLog("SignAndSendMNE: " + ex.Message, EventLogType.Warning);
                 var sufix = AddSufixToFile(FileArgs.Name, Sufix + "_err");
 
-                sufix = Path.GetFileNameWithoutExtension(FileArgs.Name) + ".txt";
+                sufix = Path.GetFileNameWithoutExtension(sufix) + ".txt";
 
                 var fileName = Path.Combine(OutputFolder, sufix);
                 File.WriteAllText(fileName, ex.Message);
@@ -247,7 +249,7 @@ namespace PluginsLib.Plugin
                     var rsa = newRsaProvider;
 
                     byte[] signedData = rsa.SignData(
-                        Encoding.ASCII.GetBytes(label),
+                        Encoding.UTF8.GetBytes(label),
                             HashAlgorithmName.SHA256,
                             RSASignaturePadding.Pkcs1);
 
@@ -312,7 +314,7 @@ namespace PluginsLib.Plugin
                 StringWriter sw = new StringWriter();
                 XmlTextWriter xtw = new XmlTextWriter(sw);
                 soapEnvelopeXml.WriteTo(xtw);
-                byte[] phoneData = Encoding.ASCII.GetBytes(sw.ToString());
+                byte[] phoneData = Encoding.UTF8.GetBytes(sw.ToString());
 
                 request.ContentType = "text/xml; encoding='utf-8'";
                 request.ContentLength = phoneData.Length;
@@ -358,6 +360,10 @@ namespace PluginsLib.Plugin
                 {
                     throw ex;
                 }
+            }
+            finally
+            {
+                webResponse?.Close();
             }
         }
     }

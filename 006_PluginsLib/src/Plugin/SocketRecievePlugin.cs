@@ -33,22 +33,25 @@ namespace PluginsLib.Plugin
         public override void Start()
         {
             Settings = (SocketRecieveSettings)Settings.ReadFromJSON();
+            // Bound here, so a port in use or a bad address fails Start itself.
+            IPAddress ipAddress = IPAddress.Parse(Settings.IPAdress);
+            IPEndPoint ipEndPoint = new IPEndPoint(ipAddress, int.Parse(Settings.Port));
+            serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
+            serverSocket.Bind(ipEndPoint);
+            serverSocket.Listen(int.Parse(Settings.Port));
             new Task(() =>
             {
-                IPAddress ipAddress = IPAddress.Parse(Settings.IPAdress);
-                IPEndPoint ipEndPoint = new IPEndPoint(ipAddress, int.Parse(Settings.Port));
-                serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
-                serverSocket.Bind(ipEndPoint);
                 int counter = 0;
 
-                serverSocket.Listen(int.Parse(Settings.Port));
                 while (true)
                 {
                     counter++;
                     Socket clientSocket = serverSocket.Accept();
+                    string clientCounter = Convert.ToString(counter);
                     Task.Run(() =>
                     {
-                        RecieveFile(clientSocket, Convert.ToString(counter));
+                        using (clientSocket)
+                            RecieveFile(clientSocket, clientCounter);
                     });
                 }
             }).Start();
@@ -94,10 +97,12 @@ namespace PluginsLib.Plugin
             }
 
 
-            BinaryWriter writer = new BinaryWriter(File.Open(fileLocation, FileMode.Create));
-            writer.Write(clientData, 4 + fileNameLen, receivedBytesLen - 4 - fileNameLen);
+            using (BinaryWriter writer = new BinaryWriter(File.Open(fileLocation, FileMode.Create)))
+            {
+                writer.Write(clientData, 4 + fileNameLen, receivedBytesLen - 4 - fileNameLen);
 
-            writer.Close();
+                writer.Close();
+            }
             clientSocket.Close();
         }
 

@@ -62,6 +62,8 @@ namespace FolderWatcherLib.Classes
         {
             string NSClassName = @"PluginsLib.Plugin."+pSerPlugin.ClassName+ ", PluginsLib";
             Type type = System.Type.GetType(NSClassName);
+            if (type == null)
+                return null;
             var constructorParams = new object[]{pSerPlugin.SettingsPath, pSerPlugin.PluginName};
             PluginBase objFromReflection = (PluginBase)Activator.CreateInstance(type, constructorParams);
             return objFromReflection;
@@ -90,9 +92,9 @@ namespace FolderWatcherLib.Classes
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignored
+                WriteLog("ReadPluginListFromJSON: " + ex.Message, EventLogType.Error);
             }
 
             return null;
