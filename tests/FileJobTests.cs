@@ -66,6 +66,9 @@ namespace InfoWatcher.Tests
             For("s.bin", "again").SendOverSocket("127.0.0.1", port.ToString());
             Assert.True(Helpers.WaitFor(() => Directory.GetFiles(output).Any(f => Regex.IsMatch(Path.GetFileName(f), @"^s\.bin\d+$") && File.ReadAllText(f) == "again")));
 
+            For("čaj.txt", "local letters").SendOverSocket("127.0.0.1", port.ToString());
+            Assert.True(Helpers.WaitFor(() => File.Exists(Path.Combine(output, "čaj.txt"))));
+
             receiver.Stop();
             Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", port));
         }

@@ -122,7 +122,7 @@ namespace FolderWatcherPluginLib
         }
 
         /// <summary>
-        /// Sends one frame: 4 bytes of path length, then the ASCII path, then the raw file bytes.
+        /// Sends one frame: 4 bytes of path length, then the UTF-8 path, then the raw file bytes.
         /// There is no further framing, so the receiver has to read until the connection closes to
         /// know where the data ends.
         /// </summary>
@@ -135,9 +135,8 @@ namespace FolderWatcherPluginLib
             FileInfo filW = new FileInfo(fileName);
             Utility.WaitWhileFileIsLocked(filW);
 
-            // This is the full source path, not just the file name. Non-ASCII characters in the
-            // path become '?' under ASCII encoding.
-            byte[] fileNameByte = Encoding.ASCII.GetBytes(fileName);
+            // This is the full source path, not just the file name; UTF-8 keeps local letters.
+            byte[] fileNameByte = Encoding.UTF8.GetBytes(fileName);
             byte[] fileData = File.ReadAllBytes(fileName);
             // BitConverter uses machine byte order, which is little-endian on Windows. For
             // example, a 20-byte path gives the prefix 14 00 00 00, and the file data then starts

@@ -106,14 +106,14 @@ namespace InfoAPILib
             byte[] mByteArray;
 
             // Any format except PLAIN_OBJ is expected to hold base64; PLAIN_OBJ text is written as
-            // ASCII bytes, so non-ASCII characters turn into question marks.
+            // UTF-8.
             if (this.database_format.ToUpper()!="PLAIN_OBJ")
             {
                 mByteArray = System.Convert.FromBase64String(this.DataBaseAttachment);
             }
             else
             {
-                mByteArray = Encoding.ASCII.GetBytes(this.DataBaseAttachment);
+                mByteArray = Encoding.UTF8.GetBytes(this.DataBaseAttachment);
             }
             
             bool mIsSaved = InfoAPIFile.ByteArrayToFile(pFilePathName, mByteArray);

@@ -240,6 +240,8 @@ namespace InfoWatcherStarter
         protected override void OnStop()
         {
             StopAllPlugins();
+            // OnStart makes a new control-file watcher.
+            settingsListener?.Dispose();
             Utility.WriteLog("InfoWatcherStarter Stopped.", EventLogType.Information);
         }
 

@@ -95,7 +95,7 @@ namespace PluginsLib.Plugin
                 Thread.Sleep(500);
             }
 
-            byte[] bFileName = Encoding.ASCII.GetBytes(path);
+            byte[] bFileName = Encoding.UTF8.GetBytes(path);
             byte[] bFileNameLength = BitConverter.GetBytes(bFileName.Length);
             byte[] bFileContent = File.ReadAllBytes(path);
             byte[] package = new byte[4 + bFileName.Length + bFileContent.Length];

@@ -78,7 +78,7 @@ namespace PluginsLib.Plugin
                 return;
             }
 
-            string fileName = Encoding.ASCII.GetString(clientData, 4, fileNameLen);
+            string fileName = Encoding.UTF8.GetString(clientData, 4, fileNameLen);
             if (!Directory.Exists(Settings.DestinationFolder))
             {
                 Directory.CreateDirectory(Settings.DestinationFolder);
