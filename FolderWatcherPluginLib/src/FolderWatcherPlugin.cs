@@ -198,7 +198,7 @@ namespace FolderWatcherPluginLib
                         }
                     }
 
-                    Utility.WriteLog($"{e.FullPath } FILE ADDED + razlika: " + difference.ToString(), EventLogType.Event);
+                    Utility.WriteLog($"{e.FullPath } FILE ADDED + razlika: " + difference.ToString(), EventLogType.Information);
                     // All three filters must pass.
                     if (IsSupportedFile(path))
                     {
@@ -265,7 +265,7 @@ namespace FolderWatcherPluginLib
                         }
                     }
 
-                    Utility.WriteLog($"{e.FullPath } FILE CHANGED + razlika: " + difference.ToString(), EventLogType.Event);
+                    Utility.WriteLog($"{e.FullPath } FILE CHANGED + razlika: " + difference.ToString(), EventLogType.Information);
 
                     if (IsSupportedFile(path))
                     {
@@ -366,7 +366,7 @@ namespace FolderWatcherPluginLib
         private void OnDeleted(object source, FileSystemEventArgs e)
         {
             // Deletions are only logged; no action runs for them.
-            Utility.WriteLog(string.Format("File: {0} {1}", e.FullPath, e.ChangeType), EventLogType.Event);
+            Utility.WriteLog(string.Format("File: {0} {1}", e.FullPath, e.ChangeType), EventLogType.Information);
         }
 
         /// <summary>

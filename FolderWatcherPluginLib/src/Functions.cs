@@ -466,7 +466,7 @@ namespace FolderWatcherPluginLib
         {
             try
             {
-                Utility.WriteLog("ProveriJIKR [" + FileArgs.Name + "]", EventLogType.Debug);
+                Utility.WriteLog("ProveriJIKR [" + FileArgs.Name + "]", EventLogType.Details);
                 FileSystemEventArgs ev = this.FileArgs;
                 string fileName = ev.FullPath;
                 string ime = ev.Name;

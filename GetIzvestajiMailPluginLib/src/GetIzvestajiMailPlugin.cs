@@ -130,7 +130,7 @@ namespace GetIzvestajiMailPluginLib
                             {
                                 // A failed download only drops this attachment; the row's
                                 // recipient still gets an e-mail.
-                                Utility.WriteLog("callApi_Click " + ex.Message, EventLogType.ERROR);
+                                Utility.WriteLog("callApi_Click " + ex.Message, EventLogType.Error);
                             }
                         }
                     }
@@ -156,7 +156,7 @@ namespace GetIzvestajiMailPluginLib
                     }
                     catch (Exception ex)
                     {
-                        Utility.WriteLog("Sending EMail Failed: " + ex.Message, EventLogType.ERROR);
+                        Utility.WriteLog("Sending EMail Failed: " + ex.Message, EventLogType.Error);
                     }
                 }
 
@@ -170,7 +170,7 @@ namespace GetIzvestajiMailPluginLib
             }
             catch (Exception ee)
             {
-                Utility.WriteLog(ee.Message, EventLogType.ERROR);
+                Utility.WriteLog(ee.Message, EventLogType.Error);
             }
         }
 

@@ -106,7 +106,7 @@ namespace GetIzvestajiMailPluginLib
             catch (Exception e)
             {
                 // The log includes any missing-attachment notes gathered before the failure.
-                Utility.WriteLog("IZMENA: " + attachErrors +" " + e.Message, EventLogType.ERROR);
+                Utility.WriteLog("IZMENA: " + attachErrors +" " + e.Message, EventLogType.Error);
             }
         }
     }

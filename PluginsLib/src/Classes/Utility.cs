@@ -20,9 +20,6 @@ namespace PluginsLib.Classes
 		Warning = 2,
 		Error = 1,
 		CardinalError = 0,
-		Event = Information,
-		Debug = Details,
-		ERROR = Error,
 	}
 
 	public static class Utility
