@@ -168,21 +168,21 @@ namespace PluginsLib.Plugin
                     XmlElement zahtev = null;
                     for (int i = 0; i < Body.ChildNodes.Count; i++)
                     {
-                        XmlElement child2 = null;
+                        XmlElement childElement = null;
                         XmlNode child = Body.ChildNodes[i];
                         if (child is XmlElement)
                         {
-                            child2 = child as XmlElement;
+                            childElement = child as XmlElement;
 
-                            bool cond1 = false;
-                            if (child2.HasAttribute("Id"))
+                            bool byId = false;
+                            if (childElement.HasAttribute("Id"))
                             {
-                                string val = child2.GetAttribute("Id");
-                                cond1 = val.ToLower().Equals("request");
+                                string id = childElement.GetAttribute("Id");
+                                byId = id.ToLower().Equals("request");
                             }
-                            bool cond2 = child.Name.ToLower().Contains("request");
+                            bool byName = child.Name.ToLower().Contains("request");
 
-                            if (cond1 || cond2)
+                            if (byId || byName)
                             {
                                 zahtev = child as XmlElement;
                                 break;
@@ -200,14 +200,14 @@ namespace PluginsLib.Plugin
                     reference.AddTransform(new XmlDsigEnvelopedSignatureTransform(false));
                     reference.AddTransform(new XmlDsigExcC14NTransform(false));
                     reference.DigestMethod = XML_DIG_METHOD;
-                    reference.Uri = "#Request";
+                    reference.Uri = "#" + XML_REQUEST_ID;
 
 
                     SignedXml signedXml = new SignedXml(zahtev);
 
 
                     signedXml.SigningKey = key;
-                    signedXml.SignedInfo.CanonicalizationMethod = "http://www.w3.org/2001/10/xml-exc-c14n#";
+                    signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
                     signedXml.SignedInfo.SignatureMethod = XML_SIG_METHOD;
                     signedXml.KeyInfo = keyInfo;
                     signedXml.AddReference(reference);
@@ -222,12 +222,12 @@ namespace PluginsLib.Plugin
             catch (Exception ex)
             {
                 Utility.WriteLog("SignAndSendMNE: " + ex.Message, EventLogType.Warning);
-                var sufix = AddSufixToFile(FileArgs.Name, Sufix + "_err");
+                var name = AddSufixToFile(FileArgs.Name, Sufix + "_err");
 
-                sufix = Path.GetFileNameWithoutExtension(sufix) + ".txt";
+                name = Path.GetFileNameWithoutExtension(name) + ".txt";
 
-                var fileName = Path.Combine(OutputFolder, sufix);
-                File.WriteAllText(fileName, ex.Message);
+                var outPath = Path.Combine(OutputFolder, name);
+                File.WriteAllText(outPath, ex.Message);
             }
         }
 
@@ -243,20 +243,17 @@ namespace PluginsLib.Plugin
                     var newRsaProvider = new RSACryptoServiceProvider(newCsp);
                     newRsaProvider.FromXmlString(xmlPrivateKey);
 
-                    string label = File.ReadAllText(FileArgs.FullPath);
-                    // Create a new RSA object using
-                    // the certificate's private key.
-                    var rsa = newRsaProvider;
+                    string fileText = File.ReadAllText(FileArgs.FullPath);
 
-                    byte[] signedData = rsa.SignData(
-                        Encoding.UTF8.GetBytes(label),
+                    byte[] signedData = newRsaProvider.SignData(
+                        Encoding.UTF8.GetBytes(fileText),
                             HashAlgorithmName.SHA256,
                             RSASignaturePadding.Pkcs1);
 
                     string signedString = BitConverter.ToString(signedData).Replace("-", string.Empty);
 
-                    string txtSignedFileLocation = Path.GetFileNameWithoutExtension(FileArgs.Name) + Sufix + Path.GetExtension(FileArgs.Name);
-                    string txtSignedFile = Path.Combine(OutputFolder, txtSignedFileLocation);
+                    string txtSignedFileName = Path.GetFileNameWithoutExtension(FileArgs.Name) + Sufix + Path.GetExtension(FileArgs.Name);
+                    string txtSignedFile = Path.Combine(OutputFolder, txtSignedFileName);
 
                     File.WriteAllText(txtSignedFile, signedString);
                 }
@@ -264,10 +261,10 @@ namespace PluginsLib.Plugin
             catch (Exception ex)
             {
                 Utility.WriteLog("SignText: " + ex.Message, EventLogType.Warning);
-                var sufix = Path.GetFileNameWithoutExtension(FileArgs.Name) + Sufix + "_err" + Path.GetExtension(FileArgs.Name);
+                var name = Path.GetFileNameWithoutExtension(FileArgs.Name) + Sufix + "_err" + Path.GetExtension(FileArgs.Name);
 
-                var fileName = Path.Combine(OutputFolder, sufix);
-                File.WriteAllText(fileName, ex.Message);
+                var outPath = Path.Combine(OutputFolder, name);
+                File.WriteAllText(outPath, ex.Message);
             }
         }
 
@@ -295,12 +292,12 @@ namespace PluginsLib.Plugin
         }
         private static string AddSufixToFile(string pFileName, string pSufix)
         {
-            string zipFileLoc = "";
+            string fileName = "";
             string fileExt = Path.GetExtension(pFileName);
             // 123_res.txt -> 123_res_sign.txt
-            zipFileLoc = pFileName.Replace(fileExt, pSufix + fileExt);
+            fileName = pFileName.Replace(fileExt, pSufix + fileExt);
 
-            return zipFileLoc;
+            return fileName;
 
         }
         private static void SendXMLHTTPS(string pURL,XmlDocument pXML, string pAnswerPath, string pSufix)
@@ -310,17 +307,16 @@ namespace PluginsLib.Plugin
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(pURL);
-                XmlDocument soapEnvelopeXml = pXML;
                 StringWriter sw = new StringWriter();
                 XmlTextWriter xtw = new XmlTextWriter(sw);
-                soapEnvelopeXml.WriteTo(xtw);
-                byte[] phoneData = Encoding.UTF8.GetBytes(sw.ToString());
+                pXML.WriteTo(xtw);
+                byte[] soapData = Encoding.UTF8.GetBytes(sw.ToString());
 
                 request.ContentType = "text/xml; encoding='utf-8'";
-                request.ContentLength = phoneData.Length;
+                request.ContentLength = soapData.Length;
                 request.Method = "POST";
                 Stream requestStream = request.GetRequestStream();
-                requestStream.Write(phoneData, 0, phoneData.Length);
+                requestStream.Write(soapData, 0, soapData.Length);
                 requestStream.Close();
 
 
@@ -331,10 +327,10 @@ namespace PluginsLib.Plugin
                     Stream responseStream = webResponse.GetResponseStream();
                     string resultXML = new StreamReader(responseStream).ReadToEnd();
 
-                    var sufix = AddSufixToFile(FileArgs.Name, pSufix);
+                    var name = AddSufixToFile(FileArgs.Name, pSufix);
 
-                    var fileName = Path.Combine(pAnswerPath, sufix);
-                    File.WriteAllText(fileName, resultXML);
+                    var outPath = Path.Combine(pAnswerPath, name);
+                    File.WriteAllText(outPath, resultXML);
 
                     Utility.WriteLog("SUCCESS SendXMLHTTPS: " + resultXML, EventLogType.Details);
                 }
@@ -350,10 +346,10 @@ namespace PluginsLib.Plugin
                         var msg = sr.ReadToEnd();
                         Utility.WriteLog("SendXMLHTTPS: " + msg, EventLogType.Warning);
 
-                        var sufix = AddSufixToFile(FileArgs.Name, pSufix + "_err");
+                        var name = AddSufixToFile(FileArgs.Name, pSufix + "_err");
 
-                        var fileName = Path.Combine(pAnswerPath, sufix);
-                        File.WriteAllText(fileName, msg);
+                        var outPath = Path.Combine(pAnswerPath, name);
+                        File.WriteAllText(outPath, msg);
                     }
                 }
                 else

@@ -47,7 +47,7 @@ namespace PluginsLib.Settings
         {
             try
             {
-                var loginSettingsType = this.GetType();
+                var settingsType = this.GetType();
 
                 string jsonfile = Path.Combine(SettingsPath, SettingsName + ".json");
                 if (File.Exists(jsonfile))
@@ -55,8 +55,7 @@ namespace PluginsLib.Settings
                     using (StreamReader file = File.OpenText(jsonfile))
                     {
                         JsonSerializer serializer = new JsonSerializer();
-                        var lsObj = Convert.ChangeType(serializer.Deserialize(file, loginSettingsType), loginSettingsType);
-                        return lsObj;
+                        return serializer.Deserialize(file, settingsType);
                     }
                 }
                 return this;
