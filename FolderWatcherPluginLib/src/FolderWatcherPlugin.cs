@@ -166,8 +166,7 @@ namespace FolderWatcherPluginLib
                 try
                 {
                     string path = e.FullPath;
-                    string fullPath = path;
-                    FileInfo fileInfo = new FileInfo(fullPath);
+                    FileInfo fileInfo = new FileInfo(path);
                     TimeSpan difference = new TimeSpan(0);
                     lock (lastUsedFileLock)
                     {
@@ -206,13 +205,13 @@ namespace FolderWatcherPluginLib
                         Utility.WaitWhileFileIsLocked(fileInfo, true, 120);
 
                         //--- IF SUPPORTED, DO SOMETHING ---
-                        Functions ff = new Functions(e);
+                        Functions functions = new Functions(e);
                         Type thisType = typeof(Functions);
                         // The action is chosen by name from the public methods of Functions; a
                         // name with no match, or FunctionParams that do not fit its parameters,
                         // ends in the catch below.
                         MethodInfo methodInfo = thisType.GetMethod(Settings.FunctionName);
-                        methodInfo.Invoke(ff, Settings.FunctionParams);
+                        methodInfo.Invoke(functions, Settings.FunctionParams);
                     }
                     else
                     {
@@ -241,8 +240,7 @@ namespace FolderWatcherPluginLib
                 try
                 {
                     string path = e.FullPath;
-                    string fullPath = path;
-                    FileInfo fileInfo = new FileInfo(fullPath);
+                    FileInfo fileInfo = new FileInfo(path);
                     TimeSpan difference = new TimeSpan(0);
                     if (LastUsedFile == null)
                     {
@@ -273,10 +271,10 @@ namespace FolderWatcherPluginLib
                         Utility.WaitWhileFileIsLocked(fileInfo, true, 120);
 
                         //--- IF SUPPORTED, DO SOMETHING ---
-                        Functions ff = new Functions(e);
+                        Functions functions = new Functions(e);
                         Type thisType = typeof(Functions);
                         MethodInfo methodInfo = thisType.GetMethod(Settings.FunctionName);
-                        methodInfo.Invoke(ff, Settings.FunctionParams);
+                        methodInfo.Invoke(functions, Settings.FunctionParams);
                     }
                     else
                     {

@@ -132,8 +132,8 @@ namespace FolderWatcherPluginLib
             IPEndPoint endPoint = new IPEndPoint(address, int.Parse(Port));
 
             string fileName = FileArgs.FullPath;
-            FileInfo filW = new FileInfo(fileName);
-            Utility.WaitWhileFileIsLocked(filW);
+            FileInfo file = new FileInfo(fileName);
+            Utility.WaitWhileFileIsLocked(file);
 
             // This is the full source path, not just the file name; UTF-8 keeps local letters.
             byte[] fileNameByte = Encoding.UTF8.GetBytes(fileName);
@@ -395,13 +395,13 @@ namespace FolderWatcherPluginLib
                     RSA rsa = cert.PrivateKey as RSA;
                     byte[] txtBytes = Encoding.UTF8.GetBytes(fileText);
                     byte[] signedText = rsa.SignData(txtBytes,HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                    string SignedTextLOW = BitConverter.ToString(signedText).Replace("-", string.Empty);
+                    string signedTextHex = BitConverter.ToString(signedText).Replace("-", string.Empty);
 
                     //kreiraj naziv fajla za generisani potpisan fajl
                     string name = Path.GetFileNameWithoutExtension(FileArgs.Name) + Sufix + Path.GetExtension(FileArgs.Name);
                     string outFile = Path.Combine(OutputFolder, name);
                     //snimi fajl
-                    File.WriteAllText(outFile, SignedTextLOW);
+                    File.WriteAllText(outFile, signedTextHex);
                     Utility.WriteLog(FileArgs.FullPath + " TEXT SIGNED", EventLogType.Information);
                 }
             }
@@ -637,13 +637,11 @@ namespace FolderWatcherPluginLib
                     | SecurityProtocolType.Tls12;
 
                 HttpWebRequest webRequest = WebRequest.Create(pURL) as HttpWebRequest;
-                int timeOut = webRequest.Timeout;
-                XmlDocument soapEnvelopeXml = pXML;
                 using (StringWriter swriter = new StringWriter())
                 {
                     using (XmlTextWriter xtwriter = new XmlTextWriter(swriter))
                     {
-                        soapEnvelopeXml.WriteTo(xtwriter);
+                        pXML.WriteTo(xtwriter);
                         // The XML is serialized through a StringWriter and then encoded as UTF-8.
                         // The length set below is the byte count, not the character count.
                         byte[] soapData = Encoding.UTF8.GetBytes(swriter.ToString());
@@ -829,13 +827,8 @@ namespace FolderWatcherPluginLib
         {
             //printing handler
             Graphics g = e.Graphics;
-            string font = "Courier New";
-            int x = 0;
-            int y = 0;
             //cumulative y
             int cY = 20;
-            //and offset for each line;
-            int yOffset = 20;
 
             string linija1 = "Porudzbina";
             cY = PrintData(linija1, cY, g);
