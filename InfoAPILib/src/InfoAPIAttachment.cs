@@ -45,7 +45,7 @@ namespace InfoAPILib
             if (type != "STRING")
             {
                 byte[] attachmentData = System.Convert.FromBase64String(content);
-                var fileSaved = InfoAPIFile.ByteArrayToFile(destinationPath, attachmentData);
+                InfoAPIFile.ByteArrayToFile(destinationPath, attachmentData);
             }
             return destinationPath;
         }

@@ -65,7 +65,7 @@ namespace InfoAPILib
         /// </summary>
         public InfoAPIResult GetInfoAPIResultClass(string pAppOption)
         {
-            int mCount = (from InfoAPIClassFactory in this.InfoAPIClassFactories select InfoAPIClassFactory).Count();
+            int mCount = this.InfoAPIClassFactories.Count;
             int i = 0;
             InfoAPIResult mInfoAPIResult = null;
             while (mInfoAPIResult == null && i<mCount)
@@ -290,7 +290,6 @@ namespace InfoAPILib
             InfoAPIResponse mAPIResponse = null;
             
             onAPICallBeforeCall(this, new InfoAPICallBeforeCallEventArgs());
-            WebClient mWebClient = new WebClient();
             try
             {
                 // Query and response are saved under the request id, so both files of one call
@@ -300,8 +299,6 @@ namespace InfoAPILib
                     string mSaveFilePath = SaveJSONPath + "\\" + mAPIRequest.req_id + "-query.json";
                     System.IO.File.WriteAllText(mSaveFilePath, this.QueryString);
                 }
-
-                NameValueCollection POSTVars = GetPostVars();
 
                 var mClient = new RestClient(this.APIServerURL);
                 var mRequest = new RestRequest();
@@ -376,7 +373,6 @@ namespace InfoAPILib
         {
 
             InfoAPIRequest mAPIRequest = this.PrepareRequest(pAPIParams);
-            Exception err = new Exception();
             WebClient mWebClient = new WebClient();
             
             onAPICallBeforeCall(this, new InfoAPICallBeforeCallEventArgs());

@@ -54,7 +54,7 @@ namespace GetIzvestajiMailPluginLib.API
             {
                 ErrorState = response.error_state;
 
-                if (response.error_state == "ok")
+                if (response.error_state == InfoAPIResponse.ERROR_STATE_OK)
                 {
                     result = ((InfoAPIResultGetIzvestajiMail)response.Result);
                     listaPrimaoca = new List<GetIzvestajiMailDTO>();
@@ -95,7 +95,6 @@ namespace GetIzvestajiMailPluginLib.API
             APIParams = func_params;
             APIHandler.InfoAPIClassFactories.Add(new Functions.InfoTest.INFOClassFactory());
 
-            InfoAPILib.InfoAPIResultINFO result = new InfoAPILib.InfoAPIResultINFO();
             InfoAPIResponse response = null;
 
             response = APIHandler.CallAPI(APIParams);

@@ -34,8 +34,8 @@ namespace PluginsLib.Classes.API
             APIHandler.password = LoginData.password;
             APIHandler.APIServerURL = LoginData.URL;
             APIHandler.client_id = LoginData.client_id;
-            APIHandler.client_pk = LoginData.client_pk; ;
-            APIHandler.client_version = LoginData.client_version; ;
+            APIHandler.client_pk = LoginData.client_pk;
+            APIHandler.client_version = LoginData.client_version;
             APIHandler.SerializeIdented = LoginData.SerializeIdented;
 
             this.APIParams = AParams;
@@ -43,7 +43,6 @@ namespace PluginsLib.Classes.API
             // Registering this factory lets the handler create the params and result types for
             // this function by name.
             APIHandler.InfoAPIClassFactories.Add(new GetIzvestajiMailClassFactory());
-            InfoAPIResultGetIzvestajiMail APIResult = new InfoAPIResultGetIzvestajiMail();
 
             InfoAPIResponse response = null;
 
@@ -53,7 +52,7 @@ namespace PluginsLib.Classes.API
             {
                 ErrorState = response.error_state;
                 // The string "ok" is the only status treated as success.
-                if (response.error_state == "ok")
+                if (response.error_state == InfoAPIResponse.ERROR_STATE_OK)
                 {
                     InfoAPIResultGetIzvestajiMail Rezultat = (InfoAPIResultGetIzvestajiMail)response.Result;
                     ListaPrimaoca = new List<GetIzvestajiMailDTO>();
@@ -94,8 +93,8 @@ namespace PluginsLib.Classes.API
             APIHandler.password = LoginData.password;
             APIHandler.APIServerURL = LoginData.URL;
             APIHandler.client_id = LoginData.client_id;
-            APIHandler.client_pk = LoginData.client_pk; ;
-            APIHandler.client_version = LoginData.client_version; ;
+            APIHandler.client_pk = LoginData.client_pk;
+            APIHandler.client_version = LoginData.client_version;
             APIHandler.SerializeIdented = LoginData.SerializeIdented;
             // The result is requested in sqlite format for this call only.
             aparams.result_database_format = "sqlite";
@@ -103,7 +102,6 @@ namespace PluginsLib.Classes.API
             this.APIParams = aparams;
 
             APIHandler.InfoAPIClassFactories.Add(new INFOClassFactory());
-            var APIResult = new InfoAPILib.InfoAPIResultINFO();
 
             InfoAPIResponse response = null;
 

@@ -10,7 +10,6 @@ namespace PluginsLib.Classes.API.Functions.GetIzvestajiMail
     {
         public override object GetObject(string pClassName)
         {
-            string NSName = this.GetType().Namespace;
             switch (pClassName)
             {
                 case "InfoAPIParamsGETIZVESTAJIMAIL":

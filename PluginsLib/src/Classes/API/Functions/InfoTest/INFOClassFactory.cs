@@ -9,7 +9,6 @@ namespace PluginsLib.Classes.API.Functions.InfoTest
     {
         public override object GetObject(string pClassName)
         {
-            string NSName = this.GetType().Namespace;
             switch (pClassName)
             {
                 case "InfoAPIParamsINFO":
