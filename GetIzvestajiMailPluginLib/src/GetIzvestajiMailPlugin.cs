@@ -45,8 +45,8 @@ namespace GetIzvestajiMailPluginLib
         public void RestartTaskScheduler()
         {
             // Repeat interval in hours, e.g. 1 h 30 min gives 1.5.
-            double novoV = GetIzvestajiMailSettings.ponovnoIzvrsavanjeSat + GetIzvestajiMailSettings.ponovnoIzvrsavanjeMinut / 60.0;
-            CTaskScheduler.Instance.ScheduleTask(GetIzvestajiMailSettings.vremeIzvesavanjaSat, GetIzvestajiMailSettings.vremeIzvrsavanjaMinut, novoV, () =>
+            double intervalInHours = GetIzvestajiMailSettings.ponovnoIzvrsavanjeSat + GetIzvestajiMailSettings.ponovnoIzvrsavanjeMinut / 60.0;
+            CTaskScheduler.Instance.ScheduleTask(GetIzvestajiMailSettings.vremeIzvesavanjaSat, GetIzvestajiMailSettings.vremeIzvrsavanjaMinut, intervalInHours, () =>
             {
                 GetIzvestajiMail();
             });

@@ -298,7 +298,7 @@ namespace PluginsLib.Classes
 						string tmpFName = Path.Combine( DLLDir, tmpLine );
 						byte[] tmpAssemblyRaw = File.ReadAllBytes( tmpFName );
 
-						var tmpAssembly = appDomain.Load( tmpAssemblyRaw );
+						appDomain.Load( tmpAssemblyRaw );
 
 					}
 					catch( Exception ex )

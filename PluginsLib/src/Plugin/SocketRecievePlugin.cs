@@ -93,7 +93,7 @@ namespace PluginsLib.Plugin
             string fileLocation = Path.Combine(Settings.DestinationFolder, fileNameWthtPath);
             if (File.Exists(fileLocation))
             {
-                fileLocation += counter.ToString();
+                fileLocation += counter;
             }
 
 
