@@ -94,7 +94,6 @@ namespace GetIzvestajiMailPluginLib
                                 using (WebClient client = new WebClient())
                                 {
                                     string serverURL = GetIzvestajiMailSettings.loginSettings.APIServerURL + ":" + GetIzvestajiMailSettings.loginSettings.port;
-                                    string attachServerApi = serverURL + "/izvmail/" + DateTime.Now.Year.ToString();
                                     string attachServerDownload = serverURL + "/getfile/izvmail/" + DateTime.Now.Year.ToString();
                                     // Files are stored under a per-year subfolder, e.g.
                                     // C:\Izvestaji\2024 for downloads made that year.
