@@ -91,8 +91,7 @@ namespace PluginsLib.Classes
             {
                 // Every failure, including SMTP errors, is rethrown wrapped, with the original
                 // kept as the inner exception.
-                Exception exe = new Exception(strLog, ex);
-                throw exe;
+                throw new Exception(strLog, ex);
             }
         }
 
